@@ -1,0 +1,18 @@
+using Common.Models;
+using System.Threading.Tasks;
+
+namespace Common.Commands
+{
+    /// <summary>
+    /// アカウント情報登録Batch
+    /// </summary>
+    public interface IAddAccountCommand
+    {
+        /// <summary>
+        /// アカウント情報を実行
+        /// </summary>
+        /// <param name="req">リクエスト情報</param>
+        /// <returns>TResponse</returns>
+        Task<TResponse> Execute(TRequest req);
+    }
+}

@@ -1,0 +1,18 @@
+using Common.Models;
+using System.Threading.Tasks;
+
+namespace Common.Commands
+{
+    /// <summary>
+    /// ブックマーク一覧取得Batch
+    /// </summary>
+    public interface IGetBookmarkListCommand
+    {
+        /// <summary>
+        /// ブックマーク情報を取得
+        /// </summary>
+        /// <param name="req">リクエスト情報</param>
+        /// <returns>TResponse</returns>
+        Task<TResponse> Execute(TRequest req);
+    }
+}

@@ -1,0 +1,17 @@
+using Common.Models;
+using System.Threading.Tasks;
+
+namespace Common.Commands
+{
+    /// <summary>
+    /// 選択したアカウント情報更新バッチ
+    /// </summary>
+    public interface ISwtAccountCommand
+    {
+        /// <summary>
+        /// アカウント情報を更新
+        /// </summary>
+        /// <param name="req">リクエスト情報</param>
+        Task<TResponse> Execute(TRequest req);
+    }
+}

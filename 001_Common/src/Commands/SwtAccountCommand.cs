@@ -1,0 +1,35 @@
+using Application;
+using Application.Core;
+using Common.Helpers;
+using Common.Models;
+using Common.Services;
+using System.Threading.Tasks;
+
+namespace Common.Commands
+{
+    /// <summary>
+    /// デフォルトアカウント切替バッチ
+    /// </summary>
+    [Autofac]
+    public sealed class SwtAccountCommand : ISwtAccountCommand
+    {
+        /// <summary>
+        /// デフォルトアカウントを切替
+        /// </summary>
+        /// <param name="req">リクエスト情報</param>
+        public async Task<TResponse> Execute(TRequest req)
+        {
+            // Logs the request through its string form before the call, so whatever that prints
+            // appears in the log.
+            LoggerHelper.Info(string.Format("Params: req=[ {0} ]", req));
+
+            // アカウント情報で更新
+            var service = ServiceProvider.Instance.Get<ISqliteService>();
+            // Switching the default account goes through the SQLite service, and its response is
+            // returned as is.
+            var response = await service.SetDefaultAccount(req);
+
+            return response;
+        }
+    }
+}

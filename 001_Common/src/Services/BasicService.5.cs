@@ -1,0 +1,33 @@
+using Application.Core;
+using Application.Interfaces;
+using Domain.DTO;
+using Microsoft.CSharp.RuntimeBinder;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Common.Models;
+using Common.Helpers;
+using Common.Services;
+
+namespace Common.Services
+{
+    public partial class BasicService : IBasicService, Application.Interfaces.IService
+    {   
+        /// <summary>
+        /// Sends the item's path, plus its mode if present, to the storage API and returns the
+        /// API's reply as the response.
+        /// </summary>
+        public async Task<Common.Models.TResponse> basic(Common.Models.TRequest request)
+        {
+            var path = new Dictionary<string, string>();
+            path.Add("path", request.Body.Href);
+            // Body is dynamic: reading Mode when the key is absent would throw
+            // RuntimeBinderException, so the key is checked first and mode is sent only when
+            // given.
+            if (((IDictionary<string, object>)request.Body).ContainsKey("Mode")) path.Add("mode", request.Body.Mode);
+            var data = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getList, path);
+            return data;
+        }
+
+    }
+}

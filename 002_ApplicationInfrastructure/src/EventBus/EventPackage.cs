@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Text;
+
+namespace Application.Infrastructure.EventBus {
+    public class EventPackage {
+        /// <summary>
+        /// A new Guid is built on every read, so two reads of Id never match.
+        /// </summary>
+        public string Id => System.Guid.NewGuid().ToString();
+        public EventTag Tag { get; set; }
+        public dynamic Payload { get; set; }
+
+        public override string ToString() {
+            StringBuilder sb = new StringBuilder();
+            // Only an ExpandoObject payload is split into TaskName and Body lines; anything else
+            // is printed whole.
+            if (typeof(ExpandoObject).IsInstanceOfType(Payload)) {
+                if (((IDictionary<string, object>)Payload).ContainsKey("TaskName")) {
+                    sb.AppendLine(System.String.Format("TaskName: {0}", Payload.TaskName));
+                }
+                if (((IDictionary<string, object>)Payload).ContainsKey("Body")) {
+                    if (typeof(ExpandoObject).IsInstanceOfType(Payload.Body)) {
+                        foreach (KeyValuePair<string, object> item in Payload.Body) {
+                            var value = item.Value;
+                            // Any Body key ending in "Password" is masked, so the text can be
+                            // logged without exposing it.
+                            if (item.Key.EndsWith("Password"))
+                                value = "********";
+
+                            sb.AppendLine(System.String.Format("Body.{0}: {1}", item.Key, value));
+                        }
+                    } else {
+                        // A Body that is not an ExpandoObject is printed as one value and is not
+                        // masked.
+                        sb.AppendLine(System.String.Format("Body: {0}", Payload.Body));
+                    }
+                }
+            } else {
+                sb.AppendLine(System.String.Format("Payload: {0}", Payload));
+            }
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Presentaion.MAUI.Services.Interfaces;
+
+namespace Presentaion.MAUI.Services
+{
+    public class MediaFileService : IMediaFileService
+    {
+        /// <summary>
+        /// Returns null when the file does not exist, otherwise the generated gallery name.
+        /// </summary>
+        public string SaveToGallery(FileBase file, bool isImage)
+        {
+            Android.Net.Uri sources;
+            FileInfo info = new(file.FullPath);
+            if (!info.Exists) { return null; }
+
+            // Same IMG_/VID_ and timestamp pattern as instant upload, taken from the file's last
+            // write time.
+            string fileName = $"{(isImage ? "IMG_" : "VID_")}{info.LastWriteTime.ToString("yyyyMMdd_HHmmss")}{info.Extension}";
+
+            Android.Content.ContentValues cv = new();
+            cv.Put(Android.Provider.MediaStore.MediaColumns.MimeType, file.ContentType);
+            cv.Put(Android.Provider.MediaStore.MediaColumns.Title, fileName);
+            Android.Content.ContentResolver cr = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.ContentResolver;
+            if (isImage)
+            {
+                sources = cr.Insert(Android.Provider.MediaStore.Images.Media.ExternalContentUri, cv);
+            }
+            else { sources = cr.Insert(Android.Provider.MediaStore.Video.Media.ExternalContentUri, cv); }
+
+            using (Stream input = info.OpenRead())
+            using (Stream output = cr.OpenOutputStream(sources))
+            {
+                input.CopyTo(output);
+            }
+
+            return fileName;
+        }
+    }
+}
