@@ -5,8 +5,6 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Net.Http.Headers;
 
-using Domain.Enums;
-using Domain.Entities;
 
 namespace Common.Helpers
 {

@@ -1,7 +1,6 @@
 using Application;
 using Common.Helpers;
 using Common.Services;
-using Domain;
 using System;
 
 namespace Common.Models

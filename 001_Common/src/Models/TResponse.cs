@@ -1,4 +1,3 @@
-using Domain;
 using Newtonsoft.Json.Linq;
 
 namespace Common.Models

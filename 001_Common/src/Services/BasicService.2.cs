@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.Helpers;
 using Common.Models;
-using Domain.Enums;
 using Application.Core;
 using Application.Interfaces;
 using System.IO;
 using System.IO.Compression;
-using Persistance.Models;
-using Common.Models.Const;
 using Domain.Models;
 
 namespace Common.Services
@@ -25,7 +22,7 @@ namespace Common.Services
         public async Task<TResponse> Copy(TRequest request)
         {
             //文件转移
-            var res = await ApiHelper.CallStringApi(XSetting.Api.basic.diskapi.actions.copy, new Dictionary<string, string>
+            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.copy, new Dictionary<string, string>
             {
                 { "srcpath", request.Body.Srcpath },
                 { "destpath", request.Body.Destpath }
@@ -41,7 +38,7 @@ namespace Common.Services
         public async Task<TResponse> Move(TRequest request)
         {
             //文件转移
-            var res = await ApiHelper.GetInstance().CallStringApi(XSetting.Api.basic.diskapi.actions.move, new Dictionary<string, string>
+            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.move, new Dictionary<string, string>
             {
                 { "srcpath", request.Body.Srcpath },
                 { "destpath", request.Body.Destpath }
@@ -54,9 +51,9 @@ namespace Common.Services
         /// </summary>
         public async Task<TResponse> GetProperty(TRequest request)
         {
-            var res = await ApiHelper.GetInstance().CallStringApi(XSetting.Api.basic.diskapi.actions.property, new Dictionary<string, string>
+            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getProperty, new Dictionary<string, string>
             {
-                { "path", request.Body.Path }
+                { "path", request.Body.Href }
             });
             // The response is returned unchanged, so the caller must handle any error the service
             // reports.

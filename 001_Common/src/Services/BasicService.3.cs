@@ -1,9 +1,6 @@
 using Application.Core;
 using Application.Interfaces;
 using Common.Helpers;
-using Common.Interfaces;
-using Domain.Interfaces;
-using Persistance.Context;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -14,7 +11,7 @@ namespace Common.Services
 {
     public partial class BasicService : IBasicService, IService
     {
-        public async Task<Models.TResponse> CheckServer(HttpRequest request)
+        public async Task<Models.TResponse> DownLoadExtension(Models.TRequest request)
         {
             var _files = new Dictionary<String, String> { { "path", System.Web.HttpUtility.UrlEncode(request.Body.Href) } };
 

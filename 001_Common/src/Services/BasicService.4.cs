@@ -1,10 +1,8 @@
 using Application.Core;
 using Application.Interfaces;
-using Common.Extensions;
 using Common.Helpers;
 using Common.Models;
 using Domain.Models;
-using IniParser.Model;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,7 +16,7 @@ namespace Common.Services
         /// <summary>
         /// Path is always sent, and cx is added only when the caller supplied a Size.
         /// </summary>
-        public async Task<TResponse> BasicServiceApi(TRequest request)
+        public async Task<TResponse> Get(TRequest request)
         {
             var data = new Dictionary<string, string>
             {

@@ -1,6 +1,5 @@
 using Application.Core;
 using Application.Interfaces;
-using Domain.DTO;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
@@ -17,7 +16,7 @@ namespace Common.Services
         /// Sends the item's path, plus its mode if present, to the storage API and returns the
         /// API's reply as the response.
         /// </summary>
-        public async Task<Common.Models.TResponse> basic(Common.Models.TRequest request)
+        public async Task<Common.Models.TResponse> GetList(Common.Models.TRequest request)
         {
             var path = new Dictionary<string, string>();
             path.Add("path", request.Body.Href);

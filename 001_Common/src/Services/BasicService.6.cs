@@ -6,7 +6,6 @@ using I18NPortable;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static Common.Enums.EnumModel;
 
 namespace Common.Services
 {
@@ -28,7 +27,7 @@ namespace Common.Services
         /// Uses the same single "path" parameter as getProperty, so the folder to create is named
         /// entirely by request.Body.Href.
         /// </summary>
-        public async Task<TResponse> mkdir(TRequest request)
+        public async Task<TResponse> Mkdir(TRequest request)
         {
             return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.mkdir, new Dictionary<string, string>
             {

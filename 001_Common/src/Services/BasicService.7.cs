@@ -1,6 +1,4 @@
-using Application.Common;
 using Application.Core;
-using Application.Documents;
 using Application.Interfaces;
 using Common.Helpers;
 using Common.Models;
@@ -15,7 +13,6 @@ using System.Threading.Tasks;
 
 namespace Common.Services
 {
-    [Autofac(true)]
     public partial class BasicService : IBasicService, IService
     {
         /// <summary>

@@ -12,16 +12,11 @@ namespace Common.Services
 	using Application.Core;
 	using Application.Interfaces;
 	using Autofac;
-	using Common.Application.Services;
 	using Common.Helpers;
 	using Common.Models;
 	using Domain.Models;
 	using Newtonsoft.Json;
-	using Persistance.Repositories;
-	using XLocalize;
-	using XLocalize.Resources;
 	using static XSetting;
-	using static XSetting.Config;
 
     public partial class BasicService : IBasicService, IService
     {

@@ -102,7 +102,7 @@ namespace Common.Tasks
             }
 
             RemoteFile lastItem = null;
-            TResponse response = await CacheHelper.Default.GetList(srcItem, cached: false, callback: (list) => 
+            TResponse response = await CacheHelper.Default.GetList(srcItem, forced: true, callback: (list) => 
             {
                 lastItem = list.LastOrDefault();
             });

@@ -349,7 +349,7 @@ namespace Common.Tasks
             }
             else
             {
-                TResponse response = UploadHelper.UploadFileRetry(info.FullName, target);
+                TResponse response = UploadHelper.UploadFileRetry(info.FullName, target, null, null, 3);
                 if (Status.OK != response.Code)
                 {
                     return;
@@ -400,7 +400,7 @@ namespace Common.Tasks
             {
                 // The remote time is passed as local-time text for the helper to stamp on the
                 // downloaded file.
-                TResponse response = await DownloadHelper.DownloadFileRetry(href, size, new DateTime(update, DateTimeKind.Local).ToString(), local);
+                TResponse response = await DownloadHelper.DownloadFileRetry(href, size, new DateTime(update, DateTimeKind.Local).ToString(), local, null, 3);
                 if (Status.OK != response.Code)
                 {
                     return;

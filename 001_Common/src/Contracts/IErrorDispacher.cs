@@ -1,0 +1,7 @@
+namespace Common.Contracts
+{
+    public interface IErrorDispacher
+    {
+        bool Dispach(object data);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Contracts
+{
+    public interface INotifyDispacher
+    {
+        bool Dispach(object data);
+    }
+}

@@ -1,0 +1,8 @@
+using Application.Interfaces;
+
+namespace Common.Services
+{
+    public interface ITheaterService : IService
+    {
+    }
+}

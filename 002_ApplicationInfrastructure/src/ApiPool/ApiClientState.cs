@@ -1,0 +1,8 @@
+namespace Application.Infrastructure.ApiPool
+{
+    public enum ApiClientState
+    {
+        Idle,
+        Busy,
+    }
+}

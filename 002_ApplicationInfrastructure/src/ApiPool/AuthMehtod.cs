@@ -1,0 +1,9 @@
+namespace Application.Infrastructure.ApiPool
+{
+    public enum AuthMehtod
+    {
+        None,
+        Basic,
+        Token,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Application.Infrastructure.EventBus
+{
+    public enum EventTag
+    {
+        Default,
+        Error,
+        Notify,
+        Task,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Application.Helpers
+{
+    public enum UIType
+    {
+        Common,
+        Windows,
+        Macintosh,
+        Android,
+        Iphone,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Application.Interfaces
+{
+    public interface IContext
+    {
+        dynamic Body { get; set; }
+    }
+}

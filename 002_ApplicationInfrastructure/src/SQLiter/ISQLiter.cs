@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace Application.Infrastructure.SQLiter
+{
+    public interface ISQLiter
+    {
+        SQLiteConnection DBC();
+    }
+}
