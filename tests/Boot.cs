@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using Common;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
@@ -13,10 +16,22 @@ namespace Tests
         {
             var path = Path.Combine(Path.GetTempPath(), "disk-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("DISK_DATA_PATH", path);
+            Environment.SetEnvironmentVariable("DISK_SERVER", Server.Url);
             Bootstrapper.Initialize(new Application.Config { DeviceName = "tests", UserAgent = "Tests 1.0.0.0" });
             return path;
         });
 
         public static string DataPath => _dataPath.Value;
+
+        /// <summary>
+        /// Signs the shared API client in as the server's account, as the app does after login.
+        /// </summary>
+        public static void SignIn()
+        {
+            _ = DataPath;
+            XSetting.Config.CurrentAccount = Server.Account;
+            XSetting.Config.CurrentPassword = Server.Password;
+            global::Common.Helpers.ApiHelper.ResetAuth();
+        }
     }
 }

@@ -5,8 +5,6 @@ namespace Common.Helpers
 {
     public static class MimeTypeHelper
     {
-        private const string DEFAULT_MIME_TYPE = "application/octet-stream";
-
         private static readonly Dictionary<string, string> MimeTypes = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase)
         {
             { ".txt", "text/plain" }, { ".csv", "text/csv" }, { ".html", "text/html" }, { ".htm", "text/html" },
@@ -24,7 +22,7 @@ namespace Common.Helpers
 
         public static string GetMimeType(string name)
         {
-            return MimeTypes.TryGetValue(Path.GetExtension(name ?? string.Empty), out var mimeType) ? mimeType : DEFAULT_MIME_TYPE;
+            return MimeTypes.TryGetValue(Path.GetExtension(name ?? string.Empty), out var mimeType) ? mimeType : null;
         }
 
         public static bool MimeTypeIsImage(string mimeType) => mimeType?.StartsWith("image/") ?? false;
