@@ -18,6 +18,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("DISK_DATA_PATH", path);
             Environment.SetEnvironmentVariable("DISK_SERVER", Server.Url);
             Bootstrapper.Initialize(new Application.Config { DeviceName = "tests", UserAgent = "Tests 1.0.0.0" });
+            global::Common.Helpers.CacheHelper.Init(100);
             return path;
         });
 
@@ -33,5 +34,25 @@ namespace Tests
             XSetting.Config.CurrentPassword = Server.Password;
             global::Common.Helpers.ApiHelper.ResetAuth();
         }
+
+        /// <summary>
+        /// A new folder for one test, under /Documents.
+        /// </summary>
+        public static string NewFolder(string name) => "/Documents/" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>
+        /// Uploads the bytes as the file href through UploadHelper.
+        /// </summary>
+        public static global::Common.Helpers.Status Upload(string href, byte[] bytes)
+        {
+            var local = Path.Combine(DataPath, Guid.NewGuid().ToString("N"));
+            File.WriteAllBytes(local, bytes);
+            return global::Common.Helpers.UploadHelper.UploadFile(local, Path.GetDirectoryName(href), Path.GetFileName(href)).Result.Code;
+        }
+
+        /// <summary>
+        /// Where the server stand-in keeps the file href of the test account.
+        /// </summary>
+        public static string OnServer(string href) => Path.Combine(Server.Root, "data", Server.Account, "files", href.TrimStart('/'));
     }
 }
