@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using Common;
 using Xunit;
 
@@ -33,6 +35,27 @@ namespace Tests
             XSetting.Config.CurrentAccount = Server.Account;
             XSetting.Config.CurrentPassword = Server.Password;
             global::Common.Helpers.ApiHelper.ResetAuth();
+        }
+
+        /// <summary>
+        /// A restart of the two libraries over the same data folder: they are loaded again in a
+        /// context of their own, so their statics start anew, and initialized; gives that
+        /// context's XSetting type.
+        /// </summary>
+        public static Type Restart()
+        {
+            _ = DataPath;
+            var context = new Libraries();
+            var common = context.LoadFromAssemblyName(new AssemblyName("Common"));
+            var config = Activator.CreateInstance(context.LoadFromAssemblyName(new AssemblyName("Application")).GetType("Application.Config"));
+            common.GetType("Common.Bootstrapper").GetMethod("Initialize").Invoke(null, new[] { config });
+            return common.GetType("Common.XSetting");
+        }
+
+        private class Libraries : AssemblyLoadContext
+        {
+            protected override Assembly Load(AssemblyName name)
+                => name.Name is "Common" or "Application" or "SQLite-net" || name.Name.StartsWith("SQLitePCLRaw") ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
         }
 
         /// <summary>
