@@ -20,7 +20,7 @@ namespace Common
         /// <summary>
         /// Stored settings by key: the ones of no account, then the current account's.
         /// </summary>
-        public static Dictionary<string, string> Cst { get; set; } = new Dictionary<string, string>();
+        public static SettingDictionary Cst { get; set; } = new SettingDictionary();
 
         /// <summary>
         /// Settings sections by SettingKey, e.g. All[SettingKey.APP].Brand.
@@ -31,5 +31,17 @@ namespace Common
         public static string TempPath { get; set; }
         public static string ThumbnailPath { get; set; }
         public static string IconPath { get; set; }
+
+        /// <summary>
+        /// Stored settings by key; a key that was never stored reads as null.
+        /// </summary>
+        public class SettingDictionary : Dictionary<string, string>
+        {
+            public new string this[string key]
+            {
+                get => TryGetValue(key, out var value) ? value : null;
+                set => base[key] = value;
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 using Common;
 using Common.Helpers;
 using CommunityToolkit.Maui;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.LifecycleEvents;
 using Plugin.Firebase.Auth;
@@ -53,6 +54,7 @@ public static class MauiProgram
         DependencyService.Register<IInstantUploadService, InstantUploadService>();
 
         PrivacypolicyHelper.Init(XSetting.DataPath);
+        CacheHelper.Init(App.THUMBNAIL_SIZE, App.CACHE_RETENTION_DAYS);
 
         return builder.Build();
     }

@@ -79,7 +79,7 @@ namespace Tests.Common
             Assert.Equal("2", Assert.Single(settings).Value);
 
             var restarted = Boot.Restart();
-            var cst = (Dictionary<string, string>)restarted.GetProperty("Cst").GetValue(null);
+            var cst = (IDictionary<string, string>)restarted.GetProperty("Cst").GetValue(null);
             Assert.Equal("2", cst["ACCOUNT_KEY"]);
             Assert.Equal("g", cst["GLOBAL_KEY"]);
             dynamic config = restarted.GetProperty("Config").GetValue(null);

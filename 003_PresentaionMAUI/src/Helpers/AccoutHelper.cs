@@ -1,4 +1,5 @@
 using Common.Commands;
+using Common.Helpers;
 using Common.Models;
 using Domain.Models;
 
@@ -23,7 +24,7 @@ public class AccoutHelper
             request.Body.Name = account.Name;
             request.Body.Password = account.Password;
             var httpResp = await Application.ServiceProvider.Instance.Get<IAuthCommand>().Execute(request);
-            return Code.Ok == httpResp.Code;
+            return Status.OK == httpResp.Code;
         }).Result;
     }
 }

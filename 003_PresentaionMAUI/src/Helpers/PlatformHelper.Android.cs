@@ -17,7 +17,7 @@ namespace Presentaion.MAUI.Helpers
         /// <summary>
         /// プロパティ：ユーザーインターフェースタイプ。
         /// </summary>
-        public static UIType UIType { get { return UIType.Mobile_Android; } }
+        public static UIType UIType { get { return UIType.Android; } }
 
         /// <summary>
         /// スラット：単一プラットフォーム、プラットフォームビルダーの設定

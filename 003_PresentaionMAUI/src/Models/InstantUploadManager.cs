@@ -1,4 +1,5 @@
 using Common;
+using Common.Helpers;
 using Common.Models;
 using Common.Services;
 using Domain.Helpers;

@@ -165,21 +165,21 @@ public class RemoteFileItem : BindableObject
             {
                 var cacheStatus = CacheHelper.Default.GetCacheStatus(RemoteFile, out var cachePath);
                 // An expired cache path is kept out, so the old file is not shown as current.
-                if (CacheStatus.Expired != cacheStatus && string.IsNullOrEmpty(_cachePath))
+                if (CacheStatus.OLD_CACHE != cacheStatus && string.IsNullOrEmpty(_cachePath))
                 {
                     _cachePath = cachePath;
                 }
 
                 // Any status except Abandon triggers a refresh download; Downloading is set first
                 // to stop repeated reads from starting more.
-                if (CacheStatus.Abandon != cacheStatus)
+                if (CacheStatus.CACHE != cacheStatus)
                 {
                     Downloading = true;
                     Task.Run(async () =>
                     {
                         var response = await CacheHelper.Default.Download(RemoteFile);
                         Downloading = false;
-                        if (Code.Ok == response.Code)
+                        if (Status.OK == response.Code)
                         {
                             _cachePath = response.Body.Cache;
                             // Notifies the Preview property itself, so bindings read it again and

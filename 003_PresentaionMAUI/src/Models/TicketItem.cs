@@ -214,7 +214,7 @@ public class TicketItem : BindableObject
         if (IsDirectory)
         {
             // New folder shares start as read-only.
-            ShareKind = ShareKind.Readonly;
+            ShareKind = ShareKind.ONLY_DOWNLOAD;
         }
 
         _isImage = MimeTypeHelper.MimeTypeIsImage(MimeTypeHelper.GetMimeType(_name));
@@ -264,7 +264,7 @@ public class TicketItem : BindableObject
         });
 
         // On failure the callback is not called, even if some tickets were already collected.
-        if (Code.Ok == response.Code)
+        if (Status.OK == response.Code)
         {
             callback?.Invoke(ticketItems);
         }
@@ -287,7 +287,7 @@ public class TicketItem : BindableObject
         });
 
         // Same rule as GetList: callback only on an Ok response.
-        if (Code.Ok == response.Code)
+        if (Status.OK == response.Code)
         {
             callback?.Invoke(ticketItems);
         }

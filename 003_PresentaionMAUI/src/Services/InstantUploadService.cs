@@ -147,7 +147,7 @@ public class InstantUploadWorkerService : Service
         {
             if (_cts.Token.IsCancellationRequested) { return false; }
 
-            bool isPhotos = DiskFolder.Photos == item.Target;
+            bool isPhotos = DiskFolder.PHOTOS == item.Target;
             List<RemoteFile> remotes = isPhotos ? remotePhotos : remoteMovies;
             if (null == remotes)
             {
@@ -254,7 +254,7 @@ public class InstantUploadWorkerService : Service
                             TakenTicks = dtTaken.Ticks,
                             FileName = $"{(isImage ? "IMG_" : "VID_")}{dtTaken.ToString("yyyyMMdd_HHmmss")}{StringHelper.GetExtension(cursor.GetString(_displayName))}",
                             Size = cursor.GetLong(_size),
-                            Target = isImage ? DiskFolder.Photos : DiskFolder.Movies,
+                            Target = isImage ? DiskFolder.PHOTOS : DiskFolder.MOVIES,
                         };
                         item.Thumbnail = ContentResolver.LoadThumbnail(item.Uri, THUMBNAIL_SIZE, null);
                         result.Add(item);

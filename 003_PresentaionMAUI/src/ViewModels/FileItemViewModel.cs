@@ -117,17 +117,17 @@ public class FileItemViewModel : BaseViewModel
         // position is 3, which equals the count, so it becomes 0.
         Position = ((num == num2) ? 0 : _position);
     });
-    public ICommand PreviousCommand => new Command(delegate
+    public ICommand PreviousCommand => new Command(delegate ()
     {
         // Stepping back from the first item wraps to the last: with 3 files at position 0, the
         // count 3 minus 1 gives 2.
         Position = ((_position != 0) ? _position : _fileList.Count()) - 1;
     });
-    public ICommand ToggleFullScreenCommand => new Command(delegate
+    public ICommand ToggleFullScreenCommand => new Command(delegate ()
     {
         ShowControls = !_showControls;
     });
-    public static ICommand CloseCommand => new Command(delegate
+    public static ICommand CloseCommand => new Command(delegate ()
     {
         AppContainer.Resolve<INavigationService>().PopAsync(true);
     });
@@ -135,7 +135,7 @@ public class FileItemViewModel : BaseViewModel
     {
         string cache;
         // A cached copy opens at once, without a network check or a download.
-        if (Common.Helpers.CacheHelper.Default.GetCacheStatus(item.RemoteFile, out cache) == Common.Helpers.CacheStatus.Exists)
+        if (Common.Helpers.CacheHelper.Default.GetCacheStatus(item.RemoteFile, out cache) == Common.Helpers.CacheStatus.CACHE)
         {
             OpenFile(cache);
             return;
@@ -161,11 +161,11 @@ public class FileItemViewModel : BaseViewModel
         item2.Close();
         switch (input.Code)
         {
-            case Common.Helpers.Status.Success:
+            case Common.Helpers.Status.OK:
                 OpenFile(input.Body.Cache);
                 break;
             // Accepted is the outcome of a cancelled download, so only a short notice is shown.
-            case Common.Helpers.Status.Accepted:
+            case Common.Helpers.Status.Cancel:
                 DialogHelper.ShowToast(Strings["common.information.cancel"]);
                 break;
             case Common.Helpers.Status.NotFound:
@@ -176,8 +176,8 @@ public class FileItemViewModel : BaseViewModel
             case Common.Helpers.Status.Unauthorized:
                 await UnauthorizedAction();
                 break;
-            case Common.Helpers.Status.Failure:
-            case Common.Helpers.Status.Error:
+            case Common.Helpers.Status.NG:
+            case Common.Helpers.Status.OffLine:
                 {
                     StringBuilder stringBuilder = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.opetype.002"]));
                     // The offline hint is added only when there is no internet access at the

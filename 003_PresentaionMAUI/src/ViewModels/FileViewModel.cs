@@ -8,13 +8,11 @@ using Common;
 using Common.Commands;
 using Common.Helpers;
 using Common.Models;
-using CommunityToolkit.Maui.ApplicationModel;
 using CommunityToolkit.Maui.Views;
 using Domain.Helpers;
 using Newtonsoft.Json;
 using Presentaion.MAUI.Helpers;
 using Presentaion.MAUI.Models;
-using Presentaion.MAUI.Pages;
 using Presentaion.MAUI.Services.Interfaces;
 namespace Presentaion.MAUI.ViewModels;
 public class FileViewModel : BaseViewModel
@@ -34,7 +32,7 @@ public class FileViewModel : BaseViewModel
         }
     }
     public string? Footer => string.Format(Strings["mobile.format.file.footer"], _fileList?.Count ?? 0);
-    private SortType _sortType = SortType.Name;
+    private SortType _sortType = SortType.NAME;
     private bool _sortOrderIsAscending = true;
     public bool SortOrderIsAscending
     {
@@ -100,10 +98,10 @@ public class FileViewModel : BaseViewModel
             {
                 string? icon = item switch
                 {
-                    SortType.Name => "filled_text_fields",
-                    SortType.Date => "filled_schedule",
-                    SortType.Size => "filled_sort",
-                    SortType.Type => "filled_insert_drive_file",
+                    SortType.NAME => "filled_text_fields",
+                    SortType.DATE => "filled_schedule",
+                    SortType.SIZE => "filled_sort",
+                    SortType.TYPE => "filled_insert_drive_file",
                     _ => null,
                 };
                 cfg.Add(string.Format(Strings["mobile.format.sortby"], item.GetDescription()), () => SortAction(item), icon);
@@ -184,20 +182,20 @@ public class FileViewModel : BaseViewModel
             {
                 // BAD_REQUEST from a delete is shown as the offline message and skips the refresh.
                 // NOT_FOUND and FAILURE still refresh, so the list matches the server again.
-                case Status.BAD_REQUEST:
+                case Status.OffLine:
                     DialogHelper.ShowToast(Strings["common.error.offline"]);
                     return;
-                case Status.UNAUTHORIZED:
+                case Status.Unauthorized:
                     await UnauthorizedAction();
                     return;
-                case Status.NOT_FOUND:
+                case Status.NotFound:
                     DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], item.Name));
                     break;
-                case Status.FAILURE:
+                case Status.NG:
                     DialogHelper.ShowToast(Strings["common.information.failure"]);
                     break;
                 case Status.OK:
-                case Status.ACCEPTED:
+                case Status.Cancel:
                     break;
             }
             await RefreshAction(true);
@@ -221,22 +219,22 @@ public class FileViewModel : BaseViewModel
             // The default folder name in the prompt is already made unique against the current
             // names. The entered text is made unique again at line 212, so a name the user types
             // can't collide either.
-            var result = await DialogHelper.ShowPrompt(Strings["common.text.newfolder"].GenerateAlias(nameList), Strings["mobile.text.newfolder"], Strings["mobile.text.foldername"], Strings["common.text.create"]);
+            var result = await DialogHelper.ShowPrompt(Strings["common.text.newfolder"].GenerateAlias(nameList, true), Strings["mobile.text.newfolder"], Strings["mobile.text.foldername"], Strings["common.text.create"]);
             if (result.Ok)
             {
                 if (CheckOffline(Strings["mobile.message.newfolder.failure"]))
                 { return; }
-                string path = result.Text.GenerateAlias(nameList);
+                string path = result.Text.GenerateAlias(nameList, true);
                 var request = new TRequest();
                 request.Body.Href = Path.Combine(_currentDirectory.Href, path).Replace('\\', '/');
                 var response = await ServiceProvider.Instance.Get<ICreateDirectoryCommand>().Execute(request);
                 if (Status.OK != response.Code)
                 {
-                    if (Status.UNAUTHORIZED == response.Code)
+                    if (Status.Unauthorized == response.Code)
                     {
                         await UnauthorizedAction();
                     }
-                    else if (Status.NOT_FOUND == response.Code)
+                    else if (Status.NotFound == response.Code)
                     {
                         DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], _currentDirectory.Name));
                         // A NOT_FOUND on mkdir means the current folder itself is gone, so the
@@ -329,12 +327,12 @@ public class FileViewModel : BaseViewModel
             {
                 switch (sortType)
                 {
-                    case SortType.Name:
-                    case SortType.Type:
+                    case SortType.NAME:
+                    case SortType.TYPE:
                         SortOrderIsAscending = true;
                         break;
-                    case SortType.Date:
-                    case SortType.Size:
+                    case SortType.DATE:
+                    case SortType.SIZE:
                         SortOrderIsAscending = false;
                         break;
                 }
@@ -381,7 +379,7 @@ public class FileViewModel : BaseViewModel
         IsBusy = false;
         if (Status.OK != response.Code)
         {
-            if (Status.UNAUTHORIZED == response.Code)
+            if (Status.Unauthorized == response.Code)
             {
                 await UnauthorizedAction();
             }
@@ -390,7 +388,7 @@ public class FileViewModel : BaseViewModel
                 // Any failure other than UNAUTHORIZED pops this page. The not-found toast is added
                 // only for NOT_FOUND.
                 AppContainer.Resolve<INavigationService>().PopAsync(true);
-                if (Status.NOT_FOUND == response.Code)
+                if (Status.NotFound == response.Code)
                 {
                     DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], _currentDirectory.Name));
                 }
@@ -401,7 +399,7 @@ public class FileViewModel : BaseViewModel
     {
         switch (_sortType)
         {
-            case SortType.Name:
+            case SortType.NAME:
                 if (SortOrderIsAscending)
                 {
                     fileItems.Sort((a, b) => string.Compare(a.NameForSorting, b.NameForSorting, StringComparison.CurrentCultureIgnoreCase));
@@ -411,7 +409,7 @@ public class FileViewModel : BaseViewModel
                     fileItems.Sort((a, b) => -string.Compare(a.NameForSorting, b.NameForSorting, StringComparison.CurrentCultureIgnoreCase));
                 }
                 break;
-            case SortType.Date:
+            case SortType.DATE:
                 if (SortOrderIsAscending)
                 {
                     // Dates are compared as strings with ordinal-like culture comparison. This
@@ -423,7 +421,7 @@ public class FileViewModel : BaseViewModel
                     fileItems.Sort((a, b) => -string.Compare(a.DateModified, b.DateModified));
                 }
                 break;
-            case SortType.Type:
+            case SortType.TYPE:
                 if (SortOrderIsAscending)
                 {
                     // Type sort compares extensions only, so the order among files with the same
@@ -435,7 +433,7 @@ public class FileViewModel : BaseViewModel
                     fileItems.Sort((a, b) => -string.Compare(a.Name.GetExtension(), b.Name.GetExtension()));
                 }
                 break;
-            case SortType.Size:
+            case SortType.SIZE:
                 if (SortOrderIsAscending)
                 {
                     fileItems.Sort((a, b) => a.Size.CompareTo(b.Size));
@@ -486,18 +484,18 @@ public class FileViewModel : BaseViewModel
                 return true;
             // ACCEPTED is the result of a cancelled upload here, so it is reported as a cancel
             // rather than a failure.
-            case Status.ACCEPTED:
+            case Status.Cancel:
                 DialogHelper.ShowToast(Strings["common.information.cancel"]);
                 break;
-            case Status.UNAUTHORIZED:
+            case Status.Unauthorized:
                 await UnauthorizedAction();
                 break;
-            case Status.NOT_FOUND:
+            case Status.NotFound:
                 AppContainer.Resolve<INavigationService>().PopAsync(true);
                 DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], _currentDirectory.Name));
                 break;
-            case Status.BAD_REQUEST:
-            case Status.FAILURE:
+            case Status.OffLine:
+            case Status.NG:
                 var builder = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.opetype.001"]));
                 if (Microsoft.Maui.Networking.NetworkAccess.Internet != Microsoft.Maui.Networking.Connectivity.NetworkAccess)
                 {

@@ -94,13 +94,13 @@ namespace Presentaion.MAUI.ViewModels
                     return;
 
                 var ret = await item.TicketInfo.Delete();
-                if (ResponseCode.Success == ret.Code)
+                if (Status.OK == ret.Code)
                 {
                     DialogHelper.ShowToast(Strings["mobile.ticket.message.delete.success"]);
                 }
                 else
                 {
-                    if (ResponseCode.AuthError == ret.Code)
+                    if (Status.Unauthorized == ret.Code)
                     {
                         await UnauthorizedAction();
                         // Returns without a refresh, since the unauthorized handling takes over.
@@ -111,7 +111,7 @@ namespace Presentaion.MAUI.ViewModels
                         // The failure line comes first; the offline reason is added on the next
                         // line only for OfflineError.
                         var text = new StringBuilder().AppendLine(Strings["mobile.ticket.message.delete.failure"]);
-                        if (ResponseCode.OfflineError == ret.Code)
+                        if (Status.OffLine == ret.Code)
                             text.Append(Strings["common.error.offline"]);
                         DialogHelper.ShowToast(text.ToString());
                     }
@@ -166,11 +166,11 @@ namespace Presentaion.MAUI.ViewModels
             });
 
             IsBusy = false;
-            if (ResponseCode.Success != ret.Code)
+            if (Status.OK != ret.Code)
             {
-                if (ResponseCode.AuthError == ret.Code)
+                if (Status.Unauthorized == ret.Code)
                     await UnauthorizedAction();
-                else if (ResponseCode.NotFound == ret.Code)
+                else if (Status.NotFound == ret.Code)
                 {
                     // A NotFound result means the file is gone, so a toast shows its name and the
                     // page is popped.

@@ -81,13 +81,13 @@ namespace Presentaion.MAUI.ViewModels
                     return;
 
                 var ret = await item.TicketInfo.Delete();
-                if (ResponseCode.Success == ret.Code)
+                if (Status.OK == ret.Code)
                 {
                     DialogHelper.ShowToast(Strings["mobile.ticket.message.delete.success"]);
                 }
                 else
                 {
-                    if (ResponseCode.AuthError == ret.Code)
+                    if (Status.Unauthorized == ret.Code)
                     {
                         await UnauthorizedAction();
                         // No refresh after an auth error; the unauthorized handling takes over.
@@ -96,7 +96,7 @@ namespace Presentaion.MAUI.ViewModels
                     else
                     {
                         var text = new StringBuilder().AppendLine(Strings["mobile.ticket.message.delete.failure"]);
-                        if (ResponseCode.OfflineError == ret.Code)
+                        if (Status.OffLine == ret.Code)
                             text.Append(Strings["common.error.offline"]);
                         DialogHelper.ShowToast(text.ToString());
                     }
@@ -138,9 +138,9 @@ namespace Presentaion.MAUI.ViewModels
 
             IsBusy = false;
 
-            if (ResponseCode.Success != ret.Code)
+            if (Status.OK != ret.Code)
             {
-                if (ResponseCode.AuthError == ret.Code)
+                if (Status.Unauthorized == ret.Code)
                     await UnauthorizedAction();
                 else
                     DialogHelper.ShowToast(Strings["common.error.noexpected"]);

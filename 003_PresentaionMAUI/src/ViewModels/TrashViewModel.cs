@@ -63,8 +63,8 @@ namespace Presentaion.MAUI.ViewModels
                 {
                     string? icon = item switch
                     {
-                        TrashSortType.Name => "filled_text_fields",
-                        TrashSortType.DeleteTime => "filled_schedule",
+                        TrashSortType.NAME => "filled_text_fields",
+                        TrashSortType.DATE => "filled_schedule",
                         _ => null
                     };
                     // The item is captured per loop step, so each entry sorts by its own type.
@@ -107,9 +107,9 @@ namespace Presentaion.MAUI.ViewModels
                     return;
 
                 var retFileDel = await item.Delete();
-                if (ResponseCode.Success != retFileDel.Code)
+                if (Status.OK != retFileDel.Code)
                 {
-                    if (ResponseCode.AuthError == retFileDel.Code)
+                    if (Status.Unauthorized == retFileDel.Code)
                     {
                         await UnauthorizedAction();
                         // Skips the refresh; the unauthorized handling takes over.
@@ -118,7 +118,7 @@ namespace Presentaion.MAUI.ViewModels
                     else
                     {
                         var text = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.trash.text.delete"]));
-                        if (ResponseCode.OfflineError == retFileDel.Code)
+                        if (Status.OffLine == retFileDel.Code)
                             text.Append(Strings["common.error.offline"]);
                         DialogHelper.ShowToast(text.ToString());
                     }
@@ -137,9 +137,9 @@ namespace Presentaion.MAUI.ViewModels
                 return;
 
             var retDelFile = await item.Restore();
-            if (ResponseCode.Success != retDelFile.Code)
+            if (Status.OK != retDelFile.Code)
             {
-                if (ResponseCode.AuthError == retDelFile.Code)
+                if (Status.Unauthorized == retDelFile.Code)
                 {
                     await UnauthorizedAction();
                     return;
@@ -147,7 +147,7 @@ namespace Presentaion.MAUI.ViewModels
                 else
                 {
                     var text = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.opetype.302"]));
-                    if (ResponseCode.OfflineError == retDelFile.Code)
+                    if (Status.OffLine == retDelFile.Code)
                         text.Append(Strings["common.error.offline"]);
                     DialogHelper.ShowToast(text.ToString());
                 }
@@ -171,12 +171,12 @@ namespace Presentaion.MAUI.ViewModels
                 {
                     switch (sortType)
                     {
-                        case TrashSortType.Name:
+                        case TrashSortType.NAME:
                             // A name sort starts A to Z; a delete time sort starts with the newest
                             // first.
                             SortOrderIsAscending = true;
                             break;
-                        case TrashSortType.DeleteTime:
+                        case TrashSortType.DATE:
                             SortOrderIsAscending = false;
                             break;
                     }
@@ -211,9 +211,9 @@ namespace Presentaion.MAUI.ViewModels
 
             IsBusy = false;
 
-            if (ResponseCode.Success != ret.Code) 
+            if (Status.OK != ret.Code) 
             {
-                if (ResponseCode.AuthError == ret.Code)
+                if (Status.Unauthorized == ret.Code)
                     await UnauthorizedAction();
                 else
                     DialogHelper.ShowToast(Strings["common.error.noexpected"]);
@@ -227,7 +227,7 @@ namespace Presentaion.MAUI.ViewModels
         {
             switch (_sortType)
             {
-                case TrashSortType.Name:
+                case TrashSortType.NAME:
                     // Names compare by current culture ignoring case; descending negates the same
                     // comparer.
                     if (SortOrderIsAscending)
@@ -235,7 +235,7 @@ namespace Presentaion.MAUI.ViewModels
                     else
                         fileItems.Sort((a, b) => -String.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase));
                     break;
-                case TrashSortType.DeleteTime:
+                case TrashSortType.DATE:
                     // DateDeleted is compared as a string by culture, so this order is only
                     // chronological if the text format sorts that way.
                     if (SortOrderIsAscending)

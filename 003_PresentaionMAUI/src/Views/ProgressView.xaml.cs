@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Views;
 using Presentaion.MAUI.ViewModels;
 

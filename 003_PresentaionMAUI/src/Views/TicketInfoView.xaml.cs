@@ -1,0 +1,9 @@
+namespace Presentaion.MAUI.Views;
+
+public partial class TicketInfoView : ContentPage
+{
+    public TicketInfoView()
+    {
+        InitializeComponent();
+    }
+}
