@@ -3,7 +3,13 @@
 // files, file picker, browser, launcher, clipboard, media picker), and opens the app's window.
 // The Essentials setters are internal to MAUI (the platform assemblies reach them), so they are
 // called by reflection. What a person would do on the phone is read from standard input here.
+using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using Microsoft.Maui;
@@ -61,7 +67,7 @@ public static class HostPlatform
         {
             var app = createMauiApp();
             var application = app.Services.GetRequiredService<IApplication>();
-            var context = new MauiContext(app.Services);
+            var context = new MauiContext(new HostServices(app.Services));
             return (Window)application.CreateWindow(new ActivationState(context));
         }).Result;
     }
@@ -75,6 +81,37 @@ public static class HostPlatform
         NavigationPage navigation => navigation.CurrentPage,
         var page => page,
     };
+
+    /// <summary>
+    /// The app's services, with the platform's alert: written to standard output; one with an
+    /// accept button is answered there ("y" accepts).
+    /// </summary>
+    private class HostServices : IServiceProvider, IKeyedServiceProvider
+    {
+        private readonly IServiceProvider _services;
+        private readonly Func<Page, Microsoft.Maui.Controls.Internals.AlertArguments, Task<bool>> _alert = (page, alert) =>
+        {
+            var text = $"[alert] {alert.Title} {alert.Message} ({alert.Accept ?? alert.Cancel})";
+            var accepted = alert.Accept != null ? Ask(text)?.Trim().ToLowerInvariant() == "y" : Tell(text);
+            return Task.FromResult(accepted);
+        };
+
+        public HostServices(IServiceProvider services) => _services = services;
+
+        public object GetService(Type serviceType) => _services.GetService(serviceType);
+
+        public object GetKeyedService(Type serviceType, object serviceKey)
+            => "Microsoft.Maui.Controls.DisplayAlert".Equals(serviceKey) ? _alert : ((IKeyedServiceProvider)_services).GetKeyedService(serviceType, serviceKey);
+
+        public object GetRequiredKeyedService(Type serviceType, object serviceKey)
+            => GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service {serviceType}");
+
+        private static bool Tell(string text)
+        {
+            Console.WriteLine(text);
+            return false;
+        }
+    }
 
     private static void Set(Type type, string setter, object implementation)
         => type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, new[] { implementation });
