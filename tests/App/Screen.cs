@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using CommunityToolkit.Maui.Views;
+using MauiHost;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Controls;
+using Presentaion.MAUI;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The app as a person sees it: launched by the host stand-in, its shown view models, their
+    /// commands run on the main thread, and the dialogs answered by the test.
+    /// </summary>
+    public static class Screen
+    {
+        private static readonly Lazy<bool> _installed = new Lazy<bool>(() =>
+        {
+            _ = Boot.DataPath;
+            HostPlatform.Install(AppContext.BaseDirectory);
+            return true;
+        });
+
+        public static Window Window { get; private set; }
+
+        public static TestDialogs Dialogs { get; private set; }
+
+        /// <summary>
+        /// Launches the app anew, as a start of the program.
+        /// </summary>
+        public static void Launch()
+        {
+            _ = _installed.Value;
+            UserDialogs.Instance = Dialogs = new TestDialogs();
+            Window = HostPlatform.OpenWindow(MauiProgram.CreateMauiApp);
+        }
+
+        public static T OnMain<T>(Func<T> function) => HostPlatform.Dispatcher.DispatchAsync(function).Result;
+
+        public static void Run(ICommand command, object parameter = null) => OnMain(() => { command.Execute(parameter); return 0; });
+
+        /// <summary>
+        /// Waits until the open popup, the shown page or the window's root has a view model T.
+        /// </summary>
+        public static T Shown<T>() where T : class
+        {
+            T found = null;
+            Until(() => (found = OnMain(() => new[]
+            {
+                Popup.Opened.LastOrDefault()?.BindingContext,
+                HostPlatform.CurrentPage(Window)?.BindingContext,
+                Window.Page?.BindingContext,
+            }.OfType<T>().FirstOrDefault())) != null, typeof(T).Name);
+            return found;
+        }
+
+        public static void Until(Func<bool> condition, string what = "the condition")
+        {
+            for (var i = 0; i < 300; i++)
+            {
+                if (condition()) return;
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("waited in vain for " + what);
+        }
+    }
+
+    /// <summary>
+    /// Dialogs answered by the test: confirms accept, a prompt takes PromptAnswer, an action sheet
+    /// runs the option named in SheetChoices (in order), a date prompt takes DateAnswer.
+    /// </summary>
+    public class TestDialogs : IUserDialogs
+    {
+        public bool ConfirmAnswer { get; set; } = true;
+        public string PromptAnswer { get; set; }
+        public DateTime? DateAnswer { get; set; }
+        public ConcurrentQueue<string> SheetChoices { get; } = new ConcurrentQueue<string>();
+        public ConcurrentQueue<string> Toasts { get; } = new ConcurrentQueue<string>();
+        public ConcurrentQueue<string> Confirms { get; } = new ConcurrentQueue<string>();
+        public List<string> LastSheet { get; private set; }
+
+        public Task<bool> ConfirmAsync(ConfirmConfig config)
+        {
+            Confirms.Enqueue(config.Message);
+            return Task.FromResult(ConfirmAnswer);
+        }
+
+        public IDisposable DatePrompt(DatePromptConfig config)
+        {
+            config.OnAction(new DatePromptResult(DateAnswer.HasValue, DateAnswer ?? DateTime.Today));
+            return new Closed();
+        }
+
+        public IProgressDialog Loading(string title) => new Closed();
+
+        public Task<PromptResult> PromptAsync(PromptConfig config) => Task.FromResult(new PromptResult(PromptAnswer != null, PromptAnswer));
+
+        public IProgressDialog Progress(ProgressDialogConfig config) => new Closed();
+
+        public void Toast(string message) => Toasts.Enqueue(message);
+
+        public IDisposable ActionSheet(ActionSheetConfig config)
+        {
+            LastSheet = config.Options.Select(o => o.Text).ToList();
+            if (SheetChoices.TryDequeue(out var choice)) config.Options.Single(o => o.Text == choice).Action();
+            return new Closed();
+        }
+
+        private class Closed : IProgressDialog
+        {
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
