@@ -38,6 +38,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// Starts the privacy policy helper anew (as a restart does) on a folder of the data path.
+        /// </summary>
+        public static global::Common.Helpers.PrivacypolicyHelper RestartPrivacyPolicy()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(DataPath, "policy")).FullName;
+            typeof(global::Common.Helpers.PrivacypolicyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            global::Common.Helpers.PrivacypolicyHelper.Init(folder);
+            return global::Common.Helpers.PrivacypolicyHelper.Default;
+        }
+
+        /// <summary>
         /// A restart of the two libraries over the same data folder: they are loaded again in a
         /// context of their own, so their statics start anew, and initialized; gives that
         /// context's XSetting type.

@@ -86,14 +86,8 @@ namespace Tests.Common
         public async Task PrivacyPolicyIsAgreedOnlyAfterAgreeOrWhenTheServerHasNone()
         {
             _ = Boot.DataPath;
-            var folder = Directory.CreateDirectory(Path.Combine(Boot.DataPath, "policy")).FullName;
             XSetting.Cst.Remove(SettingKey.COM_PHASH);
-            PrivacypolicyHelper Restart()
-            {
-                typeof(PrivacypolicyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                PrivacypolicyHelper.Init(folder);
-                return PrivacypolicyHelper.Default;
-            }
+            PrivacypolicyHelper Restart() => Boot.RestartPrivacyPolicy();
 
             Assert.False(Restart().IsAgreed);
             Assert.True(File.Exists(PrivacypolicyHelper.Default.LocalFile));
