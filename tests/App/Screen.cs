@@ -41,6 +41,19 @@ namespace Tests.App
             Window = HostPlatform.OpenWindow(MauiProgram.CreateMauiApp);
         }
 
+        /// <summary>
+        /// Launches the app signed in, with the privacy policy agreed.
+        /// </summary>
+        public static void LaunchSignedIn()
+        {
+            Boot.SignIn();
+            global::Common.Helpers.PrivacypolicyHelper.Init(global::Common.XSetting.DataPath);
+            var policy = global::Common.Helpers.PrivacypolicyHelper.Default;
+            if (!policy.IsAgreed) policy.AgreeAsync();
+            Until(() => policy.IsAgreed, "the agreed policy");
+            Launch();
+        }
+
         public static T OnMain<T>(Func<T> function) => HostPlatform.Dispatcher.DispatchAsync(function).Result;
 
         public static void Run(ICommand command, object parameter = null) => OnMain(() => { command.Execute(parameter); return 0; });

@@ -17,7 +17,7 @@ namespace Tests.App
     {
         private static void SignedOut()
         {
-            Boot.SignIn();
+            Screen.LaunchSignedIn();
             XSetting.Config.CurrentAccount = null;
             XSetting.Config.CurrentPassword = null;
         }
@@ -68,8 +68,7 @@ namespace Tests.App
         [Fact]
         public void MainShowsTheUsageAndTheMenuOpensTrashSettingsAndHelp()
         {
-            Boot.SignIn();
-            Screen.Launch();
+            Screen.LaunchSignedIn();
             var main = Screen.Shown<MainViewModel>();
             Screen.Until(() => main.Usage != null, "the usage");
             StorageInfo storage = StorageInfo.Parse(ServiceProvider.Instance.Get<IGetStorageCommand>().Execute(new TRequest()).Result.Body);
