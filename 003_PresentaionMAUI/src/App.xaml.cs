@@ -26,7 +26,8 @@ public partial class App : Microsoft.Maui.Controls.Application
     protected override Window CreateWindow(Microsoft.Maui.IActivationState? activationState)
     {
         var window = new Window(new ContentPage());
-        _ = StartAsync();
+        // Started once the window is open, so that the first page replaces its blank one.
+        Dispatcher.Dispatch(() => _ = StartAsync());
         return window;
     }
 

@@ -68,8 +68,38 @@ public static class HostPlatform
             var app = createMauiApp();
             var application = app.Services.GetRequiredService<IApplication>();
             var context = new MauiContext(new HostServices(app.Services));
-            return (Window)application.CreateWindow(new ActivationState(context));
+            var window = (Window)application.CreateWindow(new ActivationState(context));
+            // The platform's window: its context answers the page's alerts, for each page shown.
+            window.Handler = new HostWindowHandler(context);
+            SubscribeAlerts(window);
+            window.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Window.Page)) _dispatcher.Dispatch(() => SubscribeAlerts(window));
+            };
+            return window;
         }).Result;
+    }
+
+    private static void SubscribeAlerts(Window window)
+    {
+        if (window.Page != null) window.Page.IsPlatformEnabled = true;
+        var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window);
+        alerts!.GetType().GetMethod("Subscribe", Type.EmptyTypes)!.Invoke(alerts, null);
+    }
+
+    private class HostWindowHandler : IElementHandler
+    {
+        public HostWindowHandler(IMauiContext context) => MauiContext = context;
+
+        public IMauiContext MauiContext { get; private set; }
+        public object PlatformView => null;
+        public IElement VirtualView { get; private set; }
+
+        public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
+        public void SetVirtualView(IElement view) => VirtualView = view;
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object args = null) { }
+        public void DisconnectHandler() => VirtualView = null;
     }
 
     /// <summary>

@@ -14,36 +14,11 @@ namespace Tests.App
 {
     public class FilesScreenTests
     {
-        /// <summary>
-        /// Signed in, the app launched, and the folder opened from the root as a person taps
-        /// through: /Documents, then the folder.
-        /// </summary>
-        private static FileViewModel OpenFolder(string folder)
-        {
-            Screen.LaunchSignedIn();
-            var shown = Screen.Shown<FileViewModel>();
-            foreach (var name in folder.Trim('/').Split('/'))
-            {
-                var parent = shown;
-                // Pulled to refresh: a folder made within the second of the last listing keeps
-                // its cached date.
-                Screen.Run(parent.RefreshCommand);
-                Screen.Until(() => parent.FileList?.Any(i => i.Name == name) == true, name);
-                Screen.Run(parent.OpenCommand, parent.FileList.Single(i => i.Name == name));
-                Screen.Until(() => (shown = Screen.Shown<FileViewModel>()) != parent, "the opened folder");
-            }
-            return shown;
-        }
+        private static FileViewModel OpenFolder(string folder) => Screen.OpenFolder(folder);
 
         private static string[] Names(FileViewModel files) => files.FileList.Select(i => i.Name).ToArray();
 
-        private static void Upload(string href, int size, DateTime time)
-        {
-            var local = Path.Combine(Boot.DataPath, Guid.NewGuid().ToString("N"));
-            File.WriteAllBytes(local, new byte[size]);
-            File.SetLastWriteTime(local, time);
-            Assert.Equal(Status.OK, UploadHelper.UploadFile(local, Path.GetDirectoryName(href), Path.GetFileName(href)).Result.Code);
-        }
+        private static void Upload(string href, int size, DateTime time) => Screen.Upload(href, size, time);
 
         [Fact]
         public void FolderListsOpensSortsEachWayAndRefreshes()

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using Common.Helpers;
+using Presentaion.MAUI.ViewModels;
+using Xunit;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -54,7 +58,41 @@ namespace Tests.App
             Launch();
         }
 
-        public static T OnMain<T>(Func<T> function) => HostPlatform.Dispatcher.DispatchAsync(function).Result;
+        /// <summary>
+        /// Signed in, the app launched, and the folder opened from the root as a person taps
+        /// through: /Documents, then the folder.
+        /// </summary>
+        public static FileViewModel OpenFolder(string folder)
+        {
+            LaunchSignedIn();
+            var shown = Shown<FileViewModel>();
+            foreach (var name in folder.Trim('/').Split('/'))
+            {
+                var parent = shown;
+                // Pulled to refresh: a folder made within the second of the last listing keeps
+                // its cached date.
+                Run(parent.RefreshCommand);
+                Until(() => parent.FileList?.Any(i => i.Name == name) == true, name);
+                Run(parent.OpenCommand, parent.FileList.Single(i => i.Name == name));
+                Until(() => (shown = Shown<FileViewModel>()) != parent, "the opened folder");
+            }
+            return shown;
+        }
+
+        public static void Upload(string href, int size, DateTime time)
+        {
+            var local = Path.Combine(Boot.DataPath, Guid.NewGuid().ToString("N"));
+            File.WriteAllBytes(local, new byte[size]);
+            File.SetLastWriteTime(local, time);
+            Assert.Equal(Status.OK, UploadHelper.UploadFile(local, Path.GetDirectoryName(href), Path.GetFileName(href)).Result.Code);
+        }
+
+        public static T OnMain<T>(Func<T> function)
+        {
+            var task = HostPlatform.Dispatcher.DispatchAsync(function);
+            if (!task.Wait(TimeSpan.FromSeconds(30))) throw new TimeoutException("the main thread is busy");
+            return task.Result;
+        }
 
         public static void Run(ICommand command, object parameter = null) => OnMain(() => { command.Execute(parameter); return 0; });
 
