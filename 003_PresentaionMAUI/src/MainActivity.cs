@@ -8,6 +8,7 @@ using AndroidX.Activity;
 using AndroidX.Core.App;
 using Common.Helpers;
 using Firebase;
+using Microsoft.Maui;
 using Plugin.Firebase.CloudMessaging;
 using Presentaion.MAUI.Services.Interfaces;
 
