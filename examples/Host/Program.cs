@@ -38,7 +38,8 @@ while ((line = stdin.ReadLine()) != null)
 {
     if (answers.Answer(line)) continue;
     var input = line.Trim();
-    await HostPlatform.Dispatcher.DispatchAsync(() =>
+    // Not awaited: a touch whose dialog waits on the main thread takes its answer from the next line.
+    HostPlatform.Dispatcher.Dispatch(() =>
     {
         var viewModel = Shown() ?? window.Page?.BindingContext;
         var split = input.IndexOf('=');
