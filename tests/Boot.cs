@@ -75,12 +75,13 @@ namespace Tests
         public static string NewFolder(string name) => "/Documents/" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>
-        /// Uploads the bytes as the file href through UploadHelper.
+        /// Uploads the bytes as the file href through UploadHelper, dated time when given.
         /// </summary>
-        public static global::Common.Helpers.Status Upload(string href, byte[] bytes)
+        public static global::Common.Helpers.Status Upload(string href, byte[] bytes, DateTime? time = null)
         {
             var local = Path.Combine(DataPath, Guid.NewGuid().ToString("N"));
             File.WriteAllBytes(local, bytes);
+            if (time.HasValue) File.SetLastWriteTime(local, time.Value);
             return global::Common.Helpers.UploadHelper.UploadFile(local, Path.GetDirectoryName(href), Path.GetFileName(href)).Result.Code;
         }
 

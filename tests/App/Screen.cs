@@ -79,13 +79,7 @@ namespace Tests.App
             return shown;
         }
 
-        public static void Upload(string href, int size, DateTime time)
-        {
-            var local = Path.Combine(Boot.DataPath, Guid.NewGuid().ToString("N"));
-            File.WriteAllBytes(local, new byte[size]);
-            File.SetLastWriteTime(local, time);
-            Assert.Equal(Status.OK, UploadHelper.UploadFile(local, Path.GetDirectoryName(href), Path.GetFileName(href)).Result.Code);
-        }
+        public static void Upload(string href, int size, DateTime time) => Assert.Equal(Status.OK, Boot.Upload(href, new byte[size], time));
 
         public static T OnMain<T>(Func<T> function)
         {
