@@ -43,6 +43,8 @@ namespace Tests.App
             _ = _installed.Value;
             UserDialogs.Instance = Dialogs = new TestDialogs();
             Window = HostPlatform.OpenWindow(MauiProgram.CreateMauiApp);
+            // The start navigates through Application.Current: it ends before a later launch.
+            Until(() => OnMain(() => HostPlatform.CurrentPage(Window)?.BindingContext) is BaseViewModel, "the first page");
         }
 
         /// <summary>

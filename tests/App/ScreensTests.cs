@@ -109,7 +109,7 @@ namespace Tests.App
             {
                 Screen.Dialogs.SheetChoices.Enqueue(S("common.text.delete.ticket"));
                 Screen.Run(all.MoreCommand, item);
-                Screen.Until(() => !all.TicketList.Contains(item), "the deleted link");
+                Screen.Until(() => all.TicketList.All(t => t.TicketInfo.AccessCode != item.TicketInfo.AccessCode), "the deleted link");
             }
             Assert.Empty(Tickets(folder + "/dir/s.txt"));
         }
@@ -135,8 +135,9 @@ namespace Tests.App
             void SortBy(TrashSortType type, params string[] expected)
             {
                 Screen.Dialogs.SheetChoices.Enqueue(string.Format(S("mobile.format.sortby"), type.GetDescription()));
+                var shown = trash.FileList;
                 Screen.Run(trash.SortMenuCommand);
-                Screen.Until(() => Mine().SequenceEqual(expected), $"the order by {type}");
+                Screen.Until(() => trash.FileList != shown && Mine().SequenceEqual(expected), $"the order by {type}");
             }
             SortBy(TrashSortType.NAME, "y.txt", "x.txt");
             SortBy(TrashSortType.NAME, "x.txt", "y.txt");
@@ -199,7 +200,7 @@ namespace Tests.App
             Screen.Run(help.OpenCommand, help.Items.Single(i => i.Description == "Help"));
             Screen.Until(() => MauiHost.HostPlatform.Opened.Contains(Server.Url + "/help"), "the browser");
 
-            System.Threading.Thread.Sleep(600);
+            Screen.Until(() => help.IsButtonsEnabled, "the help menu");
             Screen.Run(help.OpenCommand, help.Items.Single(i => i.Key == "INFO"));
             var info = Screen.Shown<AppInfoViewModel>();
             Assert.Equal((string)XSetting.All[SettingKey.APP].Brand.Copyright, info.Copyright);
