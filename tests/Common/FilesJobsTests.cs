@@ -196,7 +196,7 @@ namespace Tests.Common
             try
             {
                 CacheHelper.Init(100, 2);
-                for (var i = 0; i < 100 && File.Exists(old); i++) Thread.Sleep(50);
+                for (var i = 0; i < 100 && (File.Exists(old) || db.Table<CacheInfo>().Where(c => c.FilePath == old).Count() > 0); i++) Thread.Sleep(50);
                 Assert.False(File.Exists(old));
                 Assert.True(File.Exists(fresh));
                 Assert.Empty(db.Table<CacheInfo>().Where(c => c.FilePath == old));
