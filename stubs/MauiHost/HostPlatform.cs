@@ -113,6 +113,22 @@ public static class HostPlatform
     };
 
     /// <summary>
+    /// The name of the view-model property that a control's property is bound to (the last part
+    /// of the binding's path, compiled or not), read from MAUI's internal binding context.
+    /// </summary>
+    public static string BoundName(BindableObject control, BindableProperty property)
+    {
+        var context = typeof(BindableObject).GetMethod("GetContext", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(control, new object[] { property });
+        var bindings = context?.GetType().GetField("Bindings")!.GetValue(context);
+        if (bindings == null || (int)bindings.GetType().GetProperty("Count")!.GetValue(bindings) == 0) return null;
+        var binding = bindings.GetType().GetMethod("GetValue", Type.EmptyTypes)!.Invoke(bindings, null);
+        if (binding is Binding plain) return plain.Path?.Split('.').Last();
+        var handlers = binding?.GetType().GetField("_handlers", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(binding) as Array;
+        var last = handlers?.Cast<object>().LastOrDefault();
+        return last?.GetType().GetProperty("PropertyName")!.GetValue(last) as string;
+    }
+
+    /// <summary>
     /// The app's services, with the platform's alert: written to standard output; one with an
     /// accept button is answered there ("y" accepts).
     /// </summary>
