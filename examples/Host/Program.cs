@@ -37,10 +37,12 @@ void Print(object viewModel, string name, bool again = false)
     printed[(viewModel, name)] = line;
     Console.WriteLine(line);
 }
+// A listed item's name: its Name, else its Description.
+string ItemName(object item) => (item.GetType().GetProperty("Name") ?? item.GetType().GetProperty("Description"))?.GetValue(item)?.ToString();
 // A listed item as its row shows it: its name, and its summary where the row has one.
 string ItemText(object item)
 {
-    var name = item.GetType().GetProperty("Name")?.GetValue(item) ?? item.GetType().GetProperty("Description")?.GetValue(item) ?? item;
+    var name = ItemName(item) ?? item.ToString();
     var summary = (item.GetType().GetProperty("Summary")?.GetValue(item) as string)?.Trim().ReplaceLineEndings("; ");
     return string.IsNullOrEmpty(summary) ? $"{name}" : $"{name} ({summary})";
 }
@@ -130,7 +132,7 @@ while ((line = stdin.ReadLine()) != null)
         var item = argument == null ? null : target.GetType().GetProperties()
             .Where(p => typeof(IEnumerable).IsAssignableFrom(p.PropertyType) && p.PropertyType != typeof(string))
             .SelectMany(p => (p.GetValue(target) as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
-            .FirstOrDefault(i => i.GetType().GetProperty("Name")?.GetValue(i)?.ToString() == argument || i.GetType().GetProperty("Description")?.GetValue(i)?.ToString() == argument);
+            .FirstOrDefault(i => ItemName(i) == argument);
         ((ICommand)property.GetValue(target)).Execute(item ?? argument ?? ControlParameter(ShownElement(), name));
     });
 }
