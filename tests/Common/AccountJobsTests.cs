@@ -73,6 +73,16 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void SizesReadWithTheirUnitUpToGB()
+        {
+            Assert.Equal("0B", 0L.Long2Readable());
+            Assert.Equal("7B", 7L.Long2Readable());
+            Assert.Equal("1,024B", 1024L.Long2Readable());
+            Assert.Equal("293.09KB", 300123L.Long2Readable());
+            Assert.Equal("5,120GB", (5L << 40).Long2Readable());
+        }
+
+        [Fact]
         public async Task OemInfoGivesTheExtensionLinksAndTheResetLink()
         {
             Boot.SignIn();

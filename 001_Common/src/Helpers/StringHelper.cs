@@ -172,8 +172,7 @@ namespace Common.Helpers
                 readable /= 1024;
             }
 
-            // With the "#,#.##" format a zero source prints no digits, only the unit name.
-            return string.Format("{0:#,#.##}{1}", readable, unit);
+            return string.Format("{0:#,0.##}{1}", readable, unit);
         }
 
         public static string Bool2NumString(this bool b) => (true == b) ? TRUE_STRING : FALSE_STRING;
