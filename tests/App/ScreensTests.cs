@@ -13,6 +13,7 @@ using Common.Models;
 using CommunityToolkit.Maui.Views;
 using Domain.Helpers;
 using Domain.Models;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls;
 using Presentaion.MAUI.Helpers;
@@ -76,7 +77,8 @@ namespace Tests.App
                 Assert.Equal("5", e.CountList[e.AccessCountIndex]);
                 e.AccessCountIndex = e.CountList.IndexOf("10");
             });
-            Assert.Equal("10", Tickets(folder + "/dir/s.txt").Single().AccessCountLimit);
+            var changed = Tickets(folder + "/dir/s.txt").Single();
+            Assert.Equal(("10", "abc123"), (changed.AccessCountLimit, changed.AccessPassword));
 
             Screen.Until(() => Screen.Shown<TicketInfoViewModel>() == links, "the links again");
             Screen.Run(links.RefreshCommand);
@@ -131,6 +133,8 @@ namespace Tests.App
             var trash = Screen.Shown<TrashViewModel>();
             string[] Mine() => trash.FileList.Where(i => i.Href.StartsWith(folder)).Select(i => i.Name).ToArray();
             Screen.Until(() => trash.FileList?.Count(i => i.Href.StartsWith(folder)) == 2, "the trash");
+            var offMainThread = 0;
+            trash.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(trash.FileList) && !MainThread.IsMainThread) offMainThread++; };
 
             void SortBy(TrashSortType type, params string[] expected)
             {
@@ -143,6 +147,7 @@ namespace Tests.App
             SortBy(TrashSortType.NAME, "x.txt", "y.txt");
             SortBy(TrashSortType.DATE, "x.txt", "y.txt");
             SortBy(TrashSortType.DATE, "y.txt", "x.txt");
+            Assert.Equal(0, offMainThread);
 
             Screen.Dialogs.SheetChoices.Enqueue(S("common.opetype.302"));
             Screen.Run(trash.MoreCommand, trash.FileList.Single(i => i.Href == folder + "/x.txt"));
@@ -199,6 +204,9 @@ namespace Tests.App
             Screen.Until(() => help.Items?.Any(i => i.Description == "Help") == true, "the OEM links");
             Screen.Run(help.OpenCommand, help.Items.Single(i => i.Description == "Help"));
             Screen.Until(() => MauiHost.HostPlatform.Opened.Contains(Server.Url + "/help"), "the browser");
+            Screen.Until(() => help.IsButtonsEnabled, "the help menu");
+            Screen.Run(help.OpenCommand, new Item { Key = "http://[bad", Description = "bad" });
+            Screen.Until(() => help.IsButtonsEnabled && Screen.Dialogs.Toasts.Contains(S("common.error.noexpected")), "the failed link reported");
 
             Screen.Until(() => help.IsButtonsEnabled, "the help menu");
             Screen.Run(help.OpenCommand, help.Items.Single(i => i.Key == "INFO"));

@@ -59,6 +59,8 @@ namespace Tests.Common
             File.SetLastWriteTime(cacheFile, time);
             await CacheHelper.Default.GetList(folderItem, false, list => listed = list);
             Assert.Equal("cached.txt", listed[0].Name);
+            CacheHelper.Default.DeleteListCache(folder + "/");
+            Assert.False(File.Exists(cacheFile));
 
             Assert.Equal(Status.NotFound, (await ServiceProvider.Instance.Get<IGetListCommand>().Execute(Href(folder + "/missing"))).Code);
         }
@@ -134,6 +136,14 @@ namespace Tests.Common
             Assert.Equal(DateTime.Parse(item.DateModified), File.GetLastWriteTime(cache));
             Assert.Equal(CacheStatus.CACHE, CacheHelper.Default.GetCacheStatus(item, out _));
             Assert.Empty(db.Table<ResumeInfo>().Where(r => r.FilePath == item.Href));
+
+            // The cached file follows a move into a folder that has no cache yet.
+            CacheHelper.Default.MoveCache(item, folder + "/moved/d.bin");
+            Assert.Equal(bytes, File.ReadAllBytes(CacheHelper.Default.CacheFile(folder + "/moved/d.bin")));
+            // A fresh download over a longer file leaves only the downloaded bytes.
+            File.WriteAllBytes(cache, Bytes(400 * 1024));
+            Assert.Equal(Status.OK, (await CacheHelper.Default.Download(item)).Code);
+            Assert.Equal(bytes, File.ReadAllBytes(cache));
         }
 
         [Fact]
@@ -145,6 +155,8 @@ namespace Tests.Common
             Boot.Upload(folder + "/t.png", bytes);
             var ticks = DateTime.Parse(RemoteFile.FromHref(folder + "/t.png").DateModified).Ticks;
             var fetched = new ManualResetEventSlim();
+            // A missing image asked for without a time does not stop the thumbnails after it.
+            Assert.Null(CacheHelper.Default.GetThumbnailPath(folder + "/gone.png", 0, null));
             Assert.Null(CacheHelper.Default.GetThumbnailPath(folder + "/t.png", ticks, fetched.Set));
             Assert.True(fetched.Wait(10000));
             var thumbnail = CacheHelper.Default.GetThumbnailPath(folder + "/t.png", ticks, () => throw new InvalidOperationException("fetched again"));

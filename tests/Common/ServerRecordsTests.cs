@@ -147,7 +147,7 @@ namespace Tests.Common
         public async Task BackupsOfAModelAreListedAndFetched()
         {
             Boot.SignIn();
-            var model = "model-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var model = "model #&-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             Boot.Upload($"/Backup/{model}/photo.jpg", new byte[] { 9, 8, 7 });
             var list = await ServiceProvider.Instance.Get<IGetBackupsCommand>().Execute(Body(b => { b.path = "/Backup"; b.model = model; }));
             Assert.Equal(Status.OK, list.Code);

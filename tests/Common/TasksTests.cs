@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Application;
+using Application.Infrastructure.ApiPool;
 using Application.Infrastructure.EventBus;
 using Common.Commands;
 using Common.Contracts;
@@ -67,10 +72,22 @@ namespace Tests.Common
         {
             Boot.SignIn();
             var folder = Boot.NewFolder("copytask");
-            Boot.Upload(folder + "/src/a/1.txt", new byte[1]);
-            Boot.Upload(folder + "/src/b/2.txt", new byte[2]);
-            Assert.Equal(Status.OK, Run("CopyTask", b => { b.Srcpath = folder + "/src"; b.Destpath = folder + "/dest"; }));
-            Assert.True(File.Exists(Boot.OnServer(folder + "/dest/b/2.txt")));
+            Boot.Upload(folder + "/src/A/1.txt", new byte[1]);
+            // The last item's path holds the source path a second time.
+            Boot.Upload(folder + "/src" + folder + "/src.txt", new byte[2]);
+            var source = new CancellationTokenSource(TimeSpan.FromSeconds(12));
+            Assert.Equal(Status.OK, Run("CopyTask", b => { b.Srcpath = folder + "/src"; b.Destpath = folder + "/dest"; }, source));
+            Assert.False(source.IsCancellationRequested);
+            Assert.True(File.Exists(Boot.OnServer(folder + "/dest" + folder + "/src.txt")));
+        }
+
+        [Fact]
+        public void TaskDispacherRefusesATaskNameThatNamesNoType()
+        {
+            dynamic context = new ExpandoObject();
+            context.Payload = new ExpandoObject();
+            context.Payload.TaskName = "Common.Tasks.NoSuchTask";
+            Assert.False(ServiceProvider.Instance.Get<ITaskDispacher>().Dispach(context));
         }
 
         [Fact]
@@ -144,10 +161,46 @@ namespace Tests.Common
             payload.Body = new ExpandoObject();
             payload.Body.Name = "alice";
             payload.Body.NewPassword = "secret";
-            var text = new EventPackage { Payload = payload }.ToString();
+            var package = new EventPackage { Payload = payload };
+            var text = package.ToString();
             Assert.Contains("Body.Name: alice", text);
             Assert.Contains("Body.NewPassword: ********", text);
             Assert.DoesNotContain("secret", text);
+            Assert.Equal(package.Id, package.Id);
+        }
+
+        [Fact]
+        public void ApiClientRetriesAFailedPostWithTheSameBody()
+        {
+            var handler = new FailingOnceHandler();
+            var client = new ApiClient(handler);
+            var content = new StreamContent(new OneWayStream(Encoding.UTF8.GetBytes("name=demo")));
+            Assert.Equal(HttpStatusCode.OK, client.PostAsync("http://127.0.0.1/api", content).Result.StatusCode);
+            Assert.Equal(new[] { "name=demo", "name=demo" }, handler.Bodies);
+        }
+
+        private class OneWayStream : MemoryStream
+        {
+            public OneWayStream(byte[] bytes) : base(bytes) { }
+
+            public override bool CanSeek => false;
+        }
+
+        /// <summary>
+        /// Sends the body as a socket does, then fails the first try as a dropped connection.
+        /// </summary>
+        private class FailingOnceHandler : HttpMessageHandler
+        {
+            public List<string> Bodies { get; } = new List<string>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                var sent = new MemoryStream();
+                await request.Content.CopyToAsync(sent);
+                Bodies.Add(Encoding.UTF8.GetString(sent.ToArray()));
+                if (Bodies.Count == 1) throw new HttpRequestException("connection reset");
+                return new HttpResponseMessage(HttpStatusCode.OK);
+            }
         }
     }
 }

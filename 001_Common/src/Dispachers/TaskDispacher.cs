@@ -14,6 +14,10 @@ namespace Common.Dispachers
                 return false;
             }
             var className = Type.GetType((string)context.Payload.TaskName);
+            if (className == null)
+            {
+                return false;
+            }
             var method = className.GetMethod("Run");
             var newObject = Activator.CreateInstance(className);
             method.Invoke(newObject, new object[] { context });

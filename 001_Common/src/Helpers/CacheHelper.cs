@@ -213,6 +213,9 @@ namespace Common.Helpers
 
         public void DeleteListCache(string href)
         {
+            // The same href form as GetListString saves under.
+            href = href.TrimEnd('/');
+            if (string.IsNullOrEmpty(href)) href = "/";
             var cache = CacheFile(href, LIST_CACHE_NAME);
             if (File.Exists(cache))
             {
@@ -323,6 +326,7 @@ namespace Common.Helpers
                 if (File.Exists(cache))
                 {
                     var dest = CacheFile(newHref);
+                    Directory.CreateDirectory(Path.GetDirectoryName(dest));
                     File.Copy(cache, dest, true);
                     UpdateCacheInfo(dest);
                 }
@@ -476,7 +480,7 @@ namespace Common.Helpers
                     if (item.Ticks == 0)
                     {
                         var remoteFile = RemoteFile.FromHref(item.Href);
-                        if (remoteFile != null)
+                        if (remoteFile != null && !remoteFile.IsNotFound)
                         {
                             item.Ticks = DateTime.Parse(remoteFile.DateModified).Ticks;
                         }
@@ -493,9 +497,9 @@ namespace Common.Helpers
                         try
                         {
                             File.WriteAllBytes(item.Local, response.Body);
-                            // Without a known time, new DateTime(0) is written, so the next
-                            // non-zero request downloads it again.
-                            File.SetLastWriteTime(item.Local, new DateTime(item.Ticks));
+                            // Without a known time the file keeps the time it was written at, so
+                            // the next non-zero request downloads it again.
+                            if (item.Ticks != 0) File.SetLastWriteTime(item.Local, new DateTime(item.Ticks));
                         }
                         catch (IOException)
                         {

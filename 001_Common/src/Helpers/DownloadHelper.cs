@@ -139,7 +139,7 @@ namespace Common.Helpers
             {
 
                 using (var dataStream = await (response.Body as System.Net.Http.HttpContent).ReadAsStreamAsync())
-                using (var fileStream = new FileStream(target, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (var fileStream = new FileStream(target, position == 0 ? FileMode.Create : FileMode.OpenOrCreate, FileAccess.ReadWrite))
                 {
 
                     if(dataStream.CanTimeout)
@@ -153,8 +153,8 @@ namespace Common.Helpers
                         // boundary, e.g. going from 60000 to 70000 crosses 65536.
                         int truncated = (int)(position / READ_BUFFER_SIZE);
 
-                        // OpenOrCreate keeps existing bytes, so seeking makes writes land at the
-                        // resumed offset.
+                        // A fresh download starts from an empty file; a resumed one keeps the
+                        // existing bytes, so seeking makes writes land at the resumed offset.
                         fileStream.Position = position;
                         byte[] buffer = new byte[READ_BUFFER_SIZE];
                         var count = dataStream.Read(buffer, 0, buffer.Length);

@@ -100,13 +100,13 @@ namespace Common.Helpers
             get => _localFile;
         }
 
-        public void AgreeAsync()
+        public Task AgreeAsync()
         {
             TRequest request = new TRequest();
             request.Body.AccountName = null;
             request.Body.Key = SettingKey.COM_PHASH;
             request.Body.Value = _hash.Result;
-            ServiceProvider.Instance.Get<ISetSettingCommand>().Execute(request).ContinueWith((result) =>
+            return ServiceProvider.Instance.Get<ISetSettingCommand>().Execute(request).ContinueWith((result) =>
             {
                 TResponse response = result.Result;
                 // The local setting is updated only after the service confirms, so a failed save

@@ -23,7 +23,7 @@ namespace Common.Models
             foreach (PropertyInfo property in propertyInfo)
             {
                 object value = property.GetValue(this) ?? "(null)";
-                string json = string.Empty;
+                string json = property.PropertyType.IsEnum ? value.ToString() : string.Empty;
                 if (value is ExpandoObject)
                 {
                     // Serializing and parsing again gives an independent copy, so the Body of the

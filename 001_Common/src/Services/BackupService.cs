@@ -24,9 +24,7 @@ namespace Common.Services
             LoggerHelper.Info("*", 21);
             var baseUrl = XSetting.Api.diskapi.baseUrl;
             var action = XSetting.Api.diskapi.actions.backup.getList;
-            // path and model go into the query string unescaped, so reserved characters in them
-            // change the URL.
-            var endpoint = $"{baseUrl}{action}?path={request.Body.path}&model={request.Body.model}";
+            var endpoint = $"{baseUrl}{action}?path={System.Web.HttpUtility.UrlEncode(request.Body.path)}&model={System.Web.HttpUtility.UrlEncode(request.Body.model)}";
             var client = ApiHelper.GetClient();
             var response = await client.GetAsync($"{endpoint}");
 

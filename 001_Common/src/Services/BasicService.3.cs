@@ -34,9 +34,7 @@ namespace Common.Services
                     {
                         var result = new Models.TResponse();
                         result.Code = Status.NG;
-                        // If content is null (Body was not HttpContent), the await on a null task
-                        // throws instead of returning this result.
-                        result.Body = await content?.ReadAsStringAsync();
+                        result.Body = content == null ? null : await content.ReadAsStringAsync();
                         return result;
                     }
                 }

@@ -74,7 +74,7 @@ namespace Common.Tasks
         {
             // The destination path of the last item is derived by swapping the source prefix for
             // destPath, e.g. "/a/b/x.txt" with source "/a" and dest "/c" gives "/c/b/x.txt".
-            string lastItemPath = (await GetLastFilePath(srcItem)).Replace(srcItem.Href, destPath);
+            string lastItemPath = destPath + (await GetLastFilePath(srcItem)).Substring(srcItem.Href.Length);
             while (!_cancellationTokenSource.IsCancellationRequested)
             {
                 RemoteFile lastItem = RemoteFile.FromHref(lastItemPath);
@@ -84,9 +84,14 @@ namespace Common.Tasks
                     break;
                 }
 
-                // Cancelling the token makes this delay throw, which ends the wait through an
-                // exception rather than the loop test.
-                await Task.Delay(WAIT_COPY_INTERVAL, _cancellationTokenSource.Token);
+                // Cancelling the token ends the delay early and the loop test then ends the wait.
+                try
+                {
+                    await Task.Delay(WAIT_COPY_INTERVAL, _cancellationTokenSource.Token);
+                }
+                catch (TaskCanceledException)
+                {
+                }
             }
         }
 

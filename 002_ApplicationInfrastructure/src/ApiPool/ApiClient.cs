@@ -44,11 +44,12 @@ namespace Application.Infrastructure.ApiPool
 
         /// <summary>
         /// Hides HttpClient.PostAsync and retries on any exception, waiting time2Wait ms between
-        /// tries.
+        /// tries. The content is buffered first, so every try sends the same body.
         /// </summary>
         public async Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content)
         {
             var currentRetry = 0;
+            if (content != null) await content.LoadIntoBufferAsync();
 
             for (; ; )
             {

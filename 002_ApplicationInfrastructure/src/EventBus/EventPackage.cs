@@ -5,9 +5,9 @@ using System.Text;
 namespace Application.Infrastructure.EventBus {
     public class EventPackage {
         /// <summary>
-        /// A new Guid is built on every read, so two reads of Id never match.
+        /// A new Guid is built once per package, so every read of Id gives the same value.
         /// </summary>
-        public string Id => System.Guid.NewGuid().ToString();
+        public string Id { get; } = System.Guid.NewGuid().ToString();
         public EventTag Tag { get; set; }
         public dynamic Payload { get; set; }
 

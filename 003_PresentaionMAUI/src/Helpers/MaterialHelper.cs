@@ -624,7 +624,7 @@ public static class MaterialHelper
     public const string Gesture = "\ue155";
     public const string Get_App = "\ue884";
     public const string Gif = "\ue908";
-    public const string Goat = "ჿfd";
+    public const string Goat = "\U0010fffd";
     public const string Golf_Course = "\ueb45";
     public const string Gps_Fixed = "\ue1b3";
     public const string Gps_Not_Fixed = "\ue1b4";

@@ -57,13 +57,12 @@ namespace Presentaion.MAUI.Helpers
             request.Body.Key = SettingKey.COM_NOTFY;
             request.Body.Value = StringHelper.Bool2NumString(isEnable);
             var setting = await Application.ServiceProvider.Instance.Get<ISetSettingCommand>().Execute(request);
-            // The cached value changes only on a 200 response. True is still returned after
-            // registration succeeds, even if this save fails.
+            // The cached value changes only on a 200 response, and a failed save returns false.
             if (200 == (int)setting.Code)
             {
                 XSetting.Cst[SettingKey.COM_NOTFY] = StringHelper.Bool2NumString(isEnable);
             }
-            return true;
+            return 200 == (int)setting.Code;
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ public class TicketItem : BindableObject
     {
         get
         {
-            if (_thumbnail != null)
+            if (!ImageSource.IsNullOrEmpty(_thumbnail))
             {
                 return _thumbnail;
             }
@@ -109,6 +109,10 @@ public class TicketItem : BindableObject
                 // parent path plus name for new shares.
                 _thumbnail = CacheHelper.Default.GetThumbnailPath(TicketInfo?.FilePath ?? Path.Combine(ParentPath, Name),
                     0, () => { OnPropertyChanged(); });
+                if (!ImageSource.IsNullOrEmpty(_thumbnail))
+                {
+                    return _thumbnail;
+                }
             }
 
             // Non-image items and images still waiting for a thumbnail use the file-type icon.
@@ -197,7 +201,8 @@ public class TicketItem : BindableObject
 
         // The image check uses only the file extension of the path.
         _isImage = MimeTypeHelper.MimeTypeIsImage(MimeTypeHelper.GetMimeType(ticketInfo.FilePath));
-        // AccessCountLimit and AccessPassword are not filled in from an existing ticket here.
+        AccessPassword = ticketInfo.AccessPassword;
+        AccessCountLimit = ticketInfo.AccessCountLimit;
         AccessDateLimit = ticketInfo.AccessDateLimit;
     }
 

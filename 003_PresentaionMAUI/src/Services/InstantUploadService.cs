@@ -66,7 +66,9 @@ public class InstantUploadWorkerService : Service
         // The loop runs off the main thread so that StartForeground below is reached right away.
         Task.Run(() =>
         {
-            InstantUploadLoop().Wait();
+            // A pass that throws ends the loop as a failed pass does.
+            try { InstantUploadLoop().Wait(); }
+            catch (AggregateException e) { LoggerHelper.Error(e.ToString()); _cts.Cancel(); }
             // The loop only exits after cancellation, whether from task removal or a failed pass,
             // and either way the setting is cleared.
             if (_cts.Token.IsCancellationRequested) { InstantUploadManager.Disable(); }
@@ -110,7 +112,8 @@ public class InstantUploadWorkerService : Service
 
     /// <summary>
     /// One pass every DEFAULT_INTERVAL_MILLIS (300000 ms, five minutes); a pass returning false
-    /// cancels the loop. Cancelling during the delay throws out of the loop.
+    /// cancels the loop. Cancelling during the delay ends it early and the loop test then ends the
+    /// loop.
     /// </summary>
     private async Task InstantUploadLoop()
     {
@@ -118,7 +121,8 @@ public class InstantUploadWorkerService : Service
         {
             if (await InstantUpload())
             {
-                await Task.Delay(InstantUploadManager.DEFAULT_INTERVAL_MILLIS, _cts.Token);
+                try { await Task.Delay(InstantUploadManager.DEFAULT_INTERVAL_MILLIS, _cts.Token); }
+                catch (TaskCanceledException) { }
             }
             else { _cts.Cancel(); }
         }
@@ -227,10 +231,10 @@ public class InstantUploadWorkerService : Service
         foreach (Android.Net.Uri cUri in CONTENT_URIS)
         {
             // DateTaken is in Unix milliseconds, so the local tick watermark is converted using
-            // the zone's base offset, which ignores daylight saving.
+            // the zone's offset at that time, daylight saving included.
             ICursor cursor = ContentResolver.Query(cUri, PROJECTION,
                 $"{MediaStore.IMediaColumns.DateTaken} > ? and {MediaStore.IMediaColumns.RelativePath} like ?",
-                [(0 == ticks ? 0 : new DateTimeOffset(ticks, TimeZoneInfo.Local.BaseUtcOffset).ToUnixTimeMilliseconds()).ToString(),
+                [(0 == ticks ? 0 : new DateTimeOffset(new DateTime(ticks, DateTimeKind.Local)).ToUnixTimeMilliseconds()).ToString(),
                 "DCIM/%"],
                 null);
             try
@@ -278,7 +282,7 @@ public class InstantUploadWorkerService : Service
         // the taken time so the upload carries it.
         string tempFile = Path.Combine(Path.GetTempPath(), item.FileName);
         using (Stream input = ContentResolver.OpenInputStream(item.Uri))
-        using (FileStream output = new(tempFile, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+        using (FileStream output = new(tempFile, FileMode.Create, FileAccess.ReadWrite))
         {
             input.CopyTo(output);
         }

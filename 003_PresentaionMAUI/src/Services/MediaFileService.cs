@@ -20,6 +20,7 @@ namespace Presentaion.MAUI.Services
             Android.Content.ContentValues cv = new();
             cv.Put(Android.Provider.MediaStore.MediaColumns.MimeType, file.ContentType);
             cv.Put(Android.Provider.MediaStore.MediaColumns.Title, fileName);
+            cv.Put(Android.Provider.MediaStore.MediaColumns.DisplayName, fileName);
             Android.Content.ContentResolver cr = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.ContentResolver;
             if (isImage)
             {

@@ -61,7 +61,7 @@ public class NavigationService : INavigationService
         return MainThread.InvokeOnMainThreadAsync(() => Navigate(typeof(TViewModel), parameter));
     }
 
-    public Task PopupNavigateToAsync<TViewModel>(object parameter = null) where TViewModel : ViewModels.BaseViewModel
+    public async Task PopupNavigateToAsync<TViewModel>(object parameter = null) where TViewModel : ViewModels.BaseViewModel
     {
         Type vmType = typeof(TViewModel);
         if (null == _mvs[vmType])
@@ -70,9 +70,9 @@ public class NavigationService : INavigationService
         }
 
         Popup page = Activator.CreateInstance(_mvs[vmType]) as Popup;
-        (page.BindingContext as ViewModels.BaseViewModel).InitializeAsync(parameter);
+        await (page.BindingContext as ViewModels.BaseViewModel).InitializeAsync(parameter);
 
-        return Microsoft.Maui.Controls.Application.Current.MainPage.ShowPopupAsync(page);
+        await Microsoft.Maui.Controls.Application.Current.MainPage.ShowPopupAsync(page);
     }
 
     protected async Task Navigate(Type vmType, object parameter)

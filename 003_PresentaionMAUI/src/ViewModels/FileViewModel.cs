@@ -238,8 +238,9 @@ public class FileViewModel : BaseViewModel
                     {
                         DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], _currentDirectory.Name));
                         // A NOT_FOUND on mkdir means the current folder itself is gone, so the
-                        // page is popped.
+                        // page is popped and not refreshed.
                         AppContainer.Resolve<INavigationService>().PopAsync(true);
+                        return;
                     }
                     else
                     {
@@ -281,7 +282,12 @@ public class FileViewModel : BaseViewModel
                 nameList.Add(alias);
             }
         }
-        catch (Exception) { await Task.Delay(500); }
+        catch (Exception)
+        {
+            failure = true;
+            DialogHelper.ShowToast(string.Format(Strings["common.format.failure"], Strings["common.opetype.001"]));
+            await Task.Delay(500);
+        }
         if (!failure)
         {
             await RefreshAction(true);

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using Presentaion.MAUI.Helpers;
 using Presentaion.MAUI.Models;
 using Presentaion.MAUI.Services.Interfaces;
 
@@ -84,21 +85,29 @@ namespace Presentaion.MAUI.ViewModels
 
             IsButtonsEnabled = false;
 
-            switch (item.Key)
+            try
             {
-                case "INFO":
-                    await AppContainer.Resolve<INavigationService>().NavigateToAsync<AppInfoViewModel>();
-                    break;
-                case "POLICY":
-                    // The privacy policy page is not opened while offline; buttons are still
-                    // re-enabled below.
-                    if (CheckOffline()) break;
-                    await AppContainer.Resolve<INavigationService>().NavigateToAsync<PrivacypolicyViewModel>();
-                    break;
-                // Any other non-empty Key is a maker link URL, opened in the external browser.
-                default:
-                    await Browser.OpenAsync(item.Key, BrowserLaunchMode.External);
-                    break;
+                switch (item.Key)
+                {
+                    case "INFO":
+                        await AppContainer.Resolve<INavigationService>().NavigateToAsync<AppInfoViewModel>();
+                        break;
+                    case "POLICY":
+                        // The privacy policy page is not opened while offline; buttons are still
+                        // re-enabled below.
+                        if (CheckOffline()) break;
+                        await AppContainer.Resolve<INavigationService>().NavigateToAsync<PrivacypolicyViewModel>();
+                        break;
+                    // Any other non-empty Key is a maker link URL, opened in the external browser.
+                    default:
+                        await Browser.OpenAsync(item.Key, BrowserLaunchMode.External);
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+                // A page or link that fails to open is reported, and buttons are re-enabled below.
+                DialogHelper.ShowToast(Strings["common.error.noexpected"]);
             }
 
             // Buttons stay disabled for half a second after navigation or browser launch returns,

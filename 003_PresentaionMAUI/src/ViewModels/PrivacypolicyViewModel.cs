@@ -43,7 +43,7 @@ public class PrivacypolicyViewModel : BaseViewModel
 
     public ICommand AgreeCommand => new Command(async () =>
     {
-        PrivacypolicyHelper.Default.AgreeAsync();
+        await PrivacypolicyHelper.Default.AgreeAsync();
         await AppContainer.Resolve<INavigationService>().InitializeAsync();
     });
 

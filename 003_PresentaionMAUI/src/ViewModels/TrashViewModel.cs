@@ -161,9 +161,8 @@ namespace Presentaion.MAUI.ViewModels
         /// </summary>
         private void SortAction(TrashSortType sortType)
         {
-            // Runs on a worker thread, so FileList and the property changes are raised off the UI
-            // thread.
-            Task.Run(() =>
+            // Runs on the UI thread, in turn with the refresh that also sets FileList.
+            MainThread.BeginInvokeOnMainThread(() =>
             {
                 if (_sortType == sortType)
                     SortOrderIsAscending = !SortOrderIsAscending;
@@ -185,7 +184,7 @@ namespace Presentaion.MAUI.ViewModels
 
                 // Sorts a copy of the shown list, so the bound collection is not changed while
                 // being sorted.
-                SortFileList(new List<TrashItem>(_fileList));
+                SortFileList(new List<TrashItem>(_fileList ?? new()));
                 OnPropertyChanged(nameof(SortTypeDescription));
             });
         }
