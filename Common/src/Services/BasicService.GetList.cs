@@ -10,22 +10,21 @@ using Common.Services;
 
 namespace Common.Services
 {
-    public partial class BasicService : IBasicService, Application.Interfaces.IService
+    public partial class BasicService : IBasicService, IService
     {   
         /// <summary>
         /// Sends the item's path, plus its mode if present, to the storage API and returns the
         /// API's reply as the response.
         /// </summary>
-        public async Task<Common.Models.TResponse> GetList(Common.Models.TRequest request)
+        public async Task<TResponse> GetList(TRequest request)
         {
-            var path = new Dictionary<string, string>();
-            path.Add("path", request.Body.Href);
+            var parameter = new Dictionary<string, string>();
+            parameter.Add("path", request.Body.Href);
             // Body is dynamic: reading Mode when the key is absent would throw
             // RuntimeBinderException, so the key is checked first and mode is sent only when
             // given.
-            if (((IDictionary<string, object>)request.Body).ContainsKey("Mode")) path.Add("mode", request.Body.Mode);
-            var data = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getList, path);
-            return data;
+            if (((IDictionary<string, object>)request.Body).ContainsKey("Mode")) parameter.Add("mode", request.Body.Mode);
+            return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getList, parameter);
         }
 
     }

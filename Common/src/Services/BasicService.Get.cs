@@ -29,10 +29,8 @@ namespace Common.Services
                 data.Add("cx", request.Body.Size);
             }
 
-            var response = await ApiHelper
+            return await ApiHelper
                 .CallDataApi(XSetting.Api.diskapi.actions.basic.get, data);
-
-            return response;
         }
     }
 }

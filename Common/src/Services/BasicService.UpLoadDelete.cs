@@ -4,10 +4,11 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Common.Helpers;
 using Common.Models;
+using Application.Interfaces;
 
 namespace Common.Services {
 
-    public partial class BasicService : IBasicService, Application.Interfaces.IService {
+    public partial class BasicService : IBasicService, IService {
         /// <summary>
         /// Sends a whole file (Body.Data, named Body.Name) to the folder Body.Path in one
         /// multipart request; 200 gives OK with the reply text, 401 Unauthorized, any other NG.

@@ -22,12 +22,11 @@ namespace Common.Services
         public async Task<TResponse> Copy(TRequest request)
         {
             //文件转移
-            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.copy, new Dictionary<string, string>
+            return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.copy, new Dictionary<string, string>
             {
                 { "srcpath", request.Body.Srcpath },
                 { "destpath", request.Body.Destpath }
             });
-            return res;
         }
 
         /// <summary>
@@ -38,12 +37,11 @@ namespace Common.Services
         public async Task<TResponse> Move(TRequest request)
         {
             //文件转移
-            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.move, new Dictionary<string, string>
+            return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.move, new Dictionary<string, string>
             {
                 { "srcpath", request.Body.Srcpath },
                 { "destpath", request.Body.Destpath }
             });
-            return res;
         }
 
         /// <summary>
@@ -51,13 +49,12 @@ namespace Common.Services
         /// </summary>
         public async Task<TResponse> GetProperty(TRequest request)
         {
-            var res = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getProperty, new Dictionary<string, string>
+            return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.getProperty, new Dictionary<string, string>
             {
                 { "path", request.Body.Href }
             });
             // The response is returned unchanged, so the caller must handle any error the service
             // reports.
-            return res;
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using Application.Core;
 using Application.Interfaces;
 using Common.Helpers;
+using Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -11,20 +12,20 @@ namespace Common.Services
 {
     public partial class BasicService : IBasicService, IService
     {
-        public async Task<Models.TResponse> DownLoadExtension(Models.TRequest request)
+        public async Task<TResponse> DownLoadExtension(TRequest request)
         {
-            var _files = new Dictionary<String, String> { { "path", System.Web.HttpUtility.UrlEncode(request.Body.Href) } };
+            var parameter = new Dictionary<String, String> { { "path", System.Web.HttpUtility.UrlEncode(request.Body.Href) } };
 
             // Body is dynamic; the key checks avoid binder errors when Key or Start is absent,
             // since reading a missing member throws.
             if (((IDictionary<String, Object>)request.Body).ContainsKey("Key"))
             {
-                _files.Add("filekey", request.Body.Key);
+                parameter.Add("filekey", request.Body.Key);
                 if (((IDictionary<String, Object>)request.Body).ContainsKey("Start"))
                 {
-                    _files.Add("startposition", request.Body.Start);
+                    parameter.Add("startposition", request.Body.Start);
                 }
-                Models.TResponse response = await ApiHelper.CallApi(XSetting.Api.diskapi.actions.basic.downLoadExtension, _files, false);
+                TResponse response = await ApiHelper.CallApi(XSetting.Api.diskapi.actions.basic.downLoadExtension, parameter, false);
                 if (Status.OK == response.Code)
                 {
                     var content = response.Body as HttpContent;
@@ -32,7 +33,7 @@ namespace Common.Services
                     // reported as NG with the returned text as its body.
                     if (content?.Headers.ContentDisposition == null)
                     {
-                        var result = new Models.TResponse();
+                        var result = new TResponse();
                         result.Code = Status.NG;
                         result.Body = content == null ? null : await content.ReadAsStringAsync();
                         return result;
@@ -43,7 +44,7 @@ namespace Common.Services
             else
             {
                 // Without a key only the path is sent, and the plain string call is used.
-                return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.downLoadExtension, _files, false);
+                return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.downLoadExtension, parameter, false);
             }
         }
     }

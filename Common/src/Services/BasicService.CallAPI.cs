@@ -17,20 +17,16 @@ namespace Common.Services
     {
         /// <summary>
         /// Asks the disk service to move the item at srcpath to destpath and returns its reply as
-        /// the response. TRequest and TResponse are not declared here, so this partial class gets
-        /// them elsewhere.
+        /// the response.
         /// </summary>
         async Task<TResponse> CallAPI(TRequest request)
         {
-            dynamic json = await Common.Helpers.ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.move,
+            return await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.basic.move,
                 new Dictionary<string, string>()
                 {
                     { "srcpath", request.Body.Srcpath },
                     { "destpath", request.Body.Destpath },
                 });
-            // The dynamic reply is converted to TResponse when it is returned. If its runtime type
-            // does not fit, the await fails with a binder exception.
-            return json;
         }
     }
 }
