@@ -169,7 +169,7 @@ namespace Tests.Common
             string body = (await ServiceProvider.Instance.Get<IGetOpeHisListCommand>().Execute(new TRequest())).Body;
             var log = JObject.Parse(body)["items"]
                 .Where(i => ((string)i["path"]).StartsWith(folder)).Select(i => (Operation)(int)i["operation"]);
-            Assert.Equal(new[] { Operation.MKDIR, Operation.UPLOADEXT, Operation.DELETE, Operation.TRS_RESOTRE }, log);
+            Assert.Equal(new[] { Operation.MKDIR, Operation.UPLOADEXT, Operation.DELETE, Operation.TRS_RESTORE }, log);
 
             var version = await ServiceProvider.Instance.Get<IGetVersionCommand>().Execute(new TRequest());
             Assert.Equal(Status.OK, version.Code);

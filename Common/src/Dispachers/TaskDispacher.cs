@@ -13,14 +13,14 @@ namespace Common.Dispachers
             {
                 return false;
             }
-            var className = Type.GetType((string)context.Payload.TaskName);
-            if (className == null)
+            var taskType = Type.GetType((string)context.Payload.TaskName);
+            if (taskType == null)
             {
                 return false;
             }
-            var method = className.GetMethod("Run");
-            var newObject = Activator.CreateInstance(className);
-            method.Invoke(newObject, new object[] { context });
+            var method = taskType.GetMethod("Run");
+            var task = Activator.CreateInstance(taskType);
+            method.Invoke(task, new object[] { context });
             return true;
         }
     }

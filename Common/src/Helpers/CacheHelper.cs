@@ -100,7 +100,7 @@ namespace Common.Helpers
             LoggerHelper.Debug("Href:" + href);
             // "/a/b/" and "/a/b" share one cache entry; an href of only slashes becomes "/".
             href = href.TrimEnd('/');
-            if (string.IsNullOrEmpty(href)) href = "/";
+            if (string.IsNullOrEmpty(href)) href = CConstantHelper.ROOT_DIRECTORY;
             // A listing is stored as ".list_cache" inside the folder named by the MD5 of the href,
             // so the same folder yields the same path whether or not it had a trailing slash.
             var listCache = CacheFile(href, LIST_CACHE_NAME);
@@ -215,7 +215,7 @@ namespace Common.Helpers
         {
             // The same href form as GetListString saves under.
             href = href.TrimEnd('/');
-            if (string.IsNullOrEmpty(href)) href = "/";
+            if (string.IsNullOrEmpty(href)) href = CConstantHelper.ROOT_DIRECTORY;
             var cache = CacheFile(href, LIST_CACHE_NAME);
             if (File.Exists(cache))
             {
@@ -382,8 +382,7 @@ namespace Common.Helpers
                 request.Body.Days = _retentionDays;
                 var sqliteService = ServiceProvider.Instance.Get<ISqliteService>();
                 TResponse response = await sqliteService.GetOldCacheInfos(request);
-                object body = response.Body;
-                if (body is List<CacheInfo> oldCacheList)
+                if (response.Body is List<CacheInfo> oldCacheList)
                 {
                     TRequest deleteRequest = new TRequest();
                     foreach (CacheInfo oldCacheInfo in oldCacheList)

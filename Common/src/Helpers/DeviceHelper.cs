@@ -10,11 +10,11 @@ namespace Common.Helpers
         /// Fingerprint from machine name, board, CPU and system drive serials plus the seed, hashed
         /// to 32 lowercase hex characters.
         /// </summary>
-        public static string GetDeviceId(string _seed = "")
+        public static string GetDeviceId(string seed = "")
         {
             using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
-                string _deviceIdBase = new DeviceId.DeviceIdBuilder()
+                string deviceIdBase = new DeviceIdBuilder()
                         .AddMachineName()
                         .AddMotherboardSerialNumber()
                         .AddProcessorId()
@@ -22,9 +22,9 @@ namespace Common.Helpers
                         .ToString();
 
                 // Different seeds give different ids on the same machine.
-                string _content = string.Format("{0}@{1}", _deviceIdBase, _seed);
+                string content = string.Format("{0}@{1}", deviceIdBase, seed);
 
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(_content));
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(content));
 
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < hash.Length; i++)

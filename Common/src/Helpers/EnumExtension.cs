@@ -30,7 +30,7 @@ namespace Common.Helpers
 
         public static List<string> GetDescriptions(Type type)
         {
-            List<string> lstArray = new List<string>();
+            List<string> descriptions = new List<string>();
 
             // Members without a Description are skipped, so the list can be shorter than the enum
             // and its indexes need not match member order.
@@ -40,11 +40,11 @@ namespace Common.Helpers
                 var attributes = f.GetCustomAttributes(typeof(DescriptionAttribute), true);
                 foreach (var attribute in attributes)
                 {
-                    lstArray.Add(((DescriptionAttribute)attribute).Description);
+                    descriptions.Add(((DescriptionAttribute)attribute).Description);
                 }
             }
 
-            return lstArray;
+            return descriptions;
 
         }
     }

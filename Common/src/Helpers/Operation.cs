@@ -37,11 +37,8 @@ namespace Common.Helpers
         // ゴミ箱
         [Description("完全削除")]
         TRS_TRUNCATE = 301,
-        /// <summary>
-        /// The member name is spelled TRS_RESOTRE; renaming it breaks every caller that uses it.
-        /// </summary>
         [Description("ゴミ箱から戻す")]
-        TRS_RESOTRE = 302,
+        TRS_RESTORE = 302,
 
         // アカウント情報
         [Description("パスワード変更")]

@@ -78,13 +78,13 @@ namespace Common.Helpers
                     return false;
                 }
 
-                string opHASH = XSetting.Cst[SettingKey.COM_PHASH];
-                if (string.IsNullOrEmpty(opHASH))
+                string agreedHash = XSetting.Cst[SettingKey.COM_PHASH];
+                if (string.IsNullOrEmpty(agreedHash))
                 {
                     return false;
                 }
 
-                return opHASH.Equals(_hash.Result);
+                return agreedHash.Equals(_hash.Result);
             }
         }
 
@@ -149,7 +149,7 @@ namespace Common.Helpers
                 }
                 catch (Exception e)
                 {
-                    LoggerHelper.Info($"Exception" + e.Message);
+                    LoggerHelper.Info("Exception" + e.Message);
                 }
                 return null;
             });

@@ -10,8 +10,8 @@ namespace Common.Helpers
         public static List<Work> GrapWorksOf(string taskName)
         {
             var wks = new List<Work>();
-            var provider = ServiceProvider.Instance.Get<IThreadPool>();
-            provider.GetWorks().ForEach((wk) =>
+            var pool = ServiceProvider.Instance.Get<IThreadPool>();
+            pool.GetWorks().ForEach((wk) =>
             {
                 if (wk.Context != null)
                 {
@@ -32,8 +32,8 @@ namespace Common.Helpers
         public static List<Work> GrapWorksOfTask()
         {
             var wks = new List<Work>();
-            var provider = ServiceProvider.Instance.Get<IThreadPool>();
-            foreach (var wk in provider.GetWorks())
+            var pool = ServiceProvider.Instance.Get<IThreadPool>();
+            foreach (var wk in pool.GetWorks())
             {
                 if (wk.Context != null)
                 {

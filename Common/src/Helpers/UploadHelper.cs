@@ -167,7 +167,7 @@ namespace Common.Helpers
                 uploaded++;
             }
 
-            int pagesize = 512 * 1024;//upload 512KB per request
+            int pagesize = ApiHelper.DATA_BLOCK;//upload 512KB per request
             using (FileStream stream = fileInfo.OpenRead())
             {
                 byte[] data = new byte[pagesize];
@@ -181,7 +181,7 @@ namespace Common.Helpers
 
                     // The checksum is chained: each chunk's CRC starts from the value the server
                     // returned for all bytes before it, so the final value covers the whole file.
-                    uint prevChksum = uint.Parse(jBody["chksum"].ToString(), System.Globalization.NumberStyles.HexNumber);
+                    uint prevChksum = uint.Parse(jBody["chksum"].ToString(), NumberStyles.HexNumber);
                     request.Body.Chksum = string.Format("{0:x8}", ComputeCrc32(data, prevChksum, request.Body.Count));
                     // Ranges are inclusive, e.g. a first full chunk of a 1,000,000-byte file is
                     // "0-524287/1000000".
@@ -226,7 +226,7 @@ namespace Common.Helpers
             // Parents are created first by recursion up to "/"; backslashes from
             // Path.GetDirectoryName are turned back into "/".
             request.Body.Href = Path.GetDirectoryName(target).Replace('\\', '/');
-            if (request.Body.Href != "/")
+            if (request.Body.Href != CConstantHelper.ROOT_DIRECTORY)
             {
                 var response = await ServiceProvider.Instance.Get<IBasicService>().GetProperty(request);
                 if (Status.NotFound == response.Code)
@@ -242,8 +242,7 @@ namespace Common.Helpers
             }
 
             request.Body.Href = target;
-            var mkdirResponse = await ServiceProvider.Instance.Get<IBasicService>().Mkdir(request);
-            return mkdirResponse;
+            return await ServiceProvider.Instance.Get<IBasicService>().Mkdir(request);
 
         }
     }

@@ -42,7 +42,7 @@ namespace Common.Models
         /// </summary>
         public bool IsInitDir => IsDirectory && InitDirList.Contains(Href);
 
-        public bool IsRoot => "/".Equals(Href);
+        public bool IsRoot => CConstantHelper.ROOT_DIRECTORY.Equals(Href);
 
         /// <summary>
         /// Files reported as "application/octet-stream" still count as images when the name ends in
@@ -127,7 +127,7 @@ namespace Common.Models
             // it was created.
             dynamic jObject = new JObject
             {
-                ["href"] = "/",
+                ["href"] = CConstantHelper.ROOT_DIRECTORY,
                 ["name"] = "",
                 ["prop"] = new JObject(),
             };
@@ -197,7 +197,7 @@ namespace Common.Models
 
         public static RemoteFile FromHref(string href)
         {
-            if ("/".Equals(href))
+            if (CConstantHelper.ROOT_DIRECTORY.Equals(href))
             {
                 return RootItem();
             }
@@ -219,6 +219,6 @@ namespace Common.Models
         }
 
         // 判断是否是根目录/
-        public static bool PathIsRoot(string href) => "/".Equals(href);
+        public static bool PathIsRoot(string href) => CConstantHelper.ROOT_DIRECTORY.Equals(href);
     }
 }

@@ -11,10 +11,10 @@ namespace Common.Models
         public static StorageInfo Parse(dynamic storageInfo)
         {
             StorageInfo dataInfo = new StorageInfo();
-            dataInfo.MaxSize = (long)long.Parse(storageInfo.maxsize);
-            dataInfo.UsedSize = (long)long.Parse(storageInfo.usesize);
-            dataInfo.RealSize = (long)long.Parse(storageInfo.realsize);
-            dataInfo.TrashSize = (long)long.Parse(storageInfo.trashsize);
+            dataInfo.MaxSize = long.Parse(storageInfo.maxsize);
+            dataInfo.UsedSize = long.Parse(storageInfo.usesize);
+            dataInfo.RealSize = long.Parse(storageInfo.realsize);
+            dataInfo.TrashSize = long.Parse(storageInfo.trashsize);
             return dataInfo;
         }
         #endregion

@@ -60,11 +60,10 @@ namespace Common.Services
 
             if (Status.OK == response.Code)
             {
-                var h = response;
                 // Only an OK response has its Body parsed from JSON into an ExpandoObject; other
                 // responses are returned with Body left as it came.
-                h.Body = JsonConvert.DeserializeObject<ExpandoObject>(response.Body, new ExpandoObjectConverter());
-                return h;
+                response.Body = JsonConvert.DeserializeObject<ExpandoObject>(response.Body, new ExpandoObjectConverter());
+                return response;
             }
 
             return response;

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Converters;
 
 namespace Common.Services
 {
-    [AutofacAttribute(true)]
+    [Autofac(true)]
     public class BackupService: IBackupService
     {
         /// <summary>
@@ -26,7 +26,7 @@ namespace Common.Services
             var action = XSetting.Api.diskapi.actions.backup.getList;
             var endpoint = $"{baseUrl}{action}?path={System.Web.HttpUtility.UrlEncode(request.Body.path)}&model={System.Web.HttpUtility.UrlEncode(request.Body.model)}";
             var client = ApiHelper.GetClient();
-            var response = await client.GetAsync($"{endpoint}");
+            var response = await client.GetAsync(endpoint);
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
@@ -42,7 +42,7 @@ namespace Common.Services
                 if (body.resultCode == 200)
                 {
                     var result = new TResponse();
-                    result.Code = Helpers.Status.OK;
+                    result.Code = Status.OK;
                     result.Body = body.response.items;
                     return result;
                 }
@@ -52,7 +52,7 @@ namespace Common.Services
                     LoggerHelper.Error($"Response.Body={body.ToString()}");
                 }
             }
-            return new TResponse { Code = Helpers.Status.NG };
+            return new TResponse { Code = Status.NG };
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Common.Services
 {
     /// <summary>
-    /// CompDel and Restore match TRS_TRUNCATE and TRS_RESOTRE in Operation.
+    /// CompDel and Restore match TRS_TRUNCATE and TRS_RESTORE in Operation.
     /// </summary>
     public interface ITrashService : IService
     {

@@ -16,20 +16,20 @@ namespace Common.Services
         public async Task<TResponse> Register(TRequest request)
         {
             LoggerHelper.Info("*");
-            dynamic _baseUrl = XSetting.Api.notify.baseUrl;
-            dynamic _action = XSetting.Api.notify.actions.basic.register;
-            dynamic _endpoint = _baseUrl + _action;
-            Dictionary<string, string> _params = new Dictionary<string, string>();
-            _params.Add("oemid", request.Body.OemId.ToString());
-            _params.Add("user", request.Body.User.ToString());
-            _params.Add("dev", request.Body.Dev.ToString());
-            _params.Add("notify", request.Body.Notify.ToString());
-            _params.Add("dt", request.Body.Dt.ToString());
+            dynamic baseUrl = XSetting.Api.notify.baseUrl;
+            dynamic action = XSetting.Api.notify.actions.basic.register;
+            dynamic endpoint = baseUrl + action;
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
+            parameters.Add("oemid", request.Body.OemId.ToString());
+            parameters.Add("user", request.Body.User.ToString());
+            parameters.Add("dev", request.Body.Dev.ToString());
+            parameters.Add("notify", request.Body.Notify.ToString());
+            parameters.Add("dt", request.Body.Dt.ToString());
             // Disposing the content after the call frees the encoded form buffer; the shared
             // client is not disposed.
-            using (var content = new FormUrlEncodedContent(_params))
+            using (var content = new FormUrlEncodedContent(parameters))
             {
-                var response = await ApiHelper.GetClient().PostAsync(String.Format("{0}", _endpoint), content);
+                var response = await ApiHelper.GetClient().PostAsync(String.Format("{0}", endpoint), content);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     if (response.Content != null && response.RequestMessage != null)
@@ -43,7 +43,7 @@ namespace Common.Services
                         }
                         else
                         {
-                            LoggerHelper.Error(String.Format("Response.Body={0}", res.ToString()));
+                            LoggerHelper.Error(String.Format("Response.Body={0}", res));
                         }
                     }
                     else

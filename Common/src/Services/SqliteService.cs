@@ -322,13 +322,11 @@ namespace Common.Services
                     {
                         // When the name is not found First throws; an account with no bookmarks
                         // returns an empty list.
-                        List<Bookmark> l = _dbc.Table<Bookmark>().Where(m => m.AccountId == def.Id).ToList();
-                        TResponse rsp2 = new TResponse
+                        return new TResponse
                         {
                             Code = Status.OK,
-                            Body = l
+                            Body = _dbc.Table<Bookmark>().Where(m => m.AccountId == def.Id).ToList()
                         };
-                        return rsp2;
                     }
                 }
                 TResponse rsp = new TResponse()
@@ -420,7 +418,7 @@ namespace Common.Services
             LoggerHelper.Info("*");
             return Task.Run(() =>
             {
-                int id = request.Body.AccountId ?? (int)request.Body.AccountId;
+                int id = request.Body.AccountId;
                 var backups = _dbc.Table<Backup>().Where(m => m.AccountId == id);
                 TResponse rsp = new TResponse {Code = Status.OK};
                 if (backups.Count() > 0)
@@ -485,10 +483,10 @@ namespace Common.Services
             LoggerHelper.Info("*");
             return Task.Run(() =>
             {
-                Backup backask = request.Body.Item;
-                if (backask != null)
+                Backup backup = request.Body.Item;
+                if (backup != null)
                 {
-                    var setting = _dbc.Table<Backup>().Where(m => m.Id == backask.Id);
+                    var setting = _dbc.Table<Backup>().Where(m => m.Id == backup.Id);
                     if (setting.Count() > 0)
                     {
                         // Deletion goes by Id only; an unknown Id or null item still answers OK.
@@ -741,11 +739,10 @@ namespace Common.Services
                 {
                     // A new entry carries only FilePath; UpdatedAt keeps whatever default
                     // CacheInfo gives it, which decides when GetOldCacheInfos first reports it.
-                    var body = new CacheInfo
+                    item = new CacheInfo
                     {
                         FilePath = request.Body.FilePath
                     };
-                    item = body;
                     count = _dbc.Insert(item);
                 }
             }
@@ -766,18 +763,17 @@ namespace Common.Services
             // Two request shapes are accepted: a CacheInfo row deleted by its key, or a plain path
             // string that removes every row with that exact path. Any other body deletes nothing
             // and returns 0.
-            if (request.Body is CacheInfo filePath)
+            if (request.Body is CacheInfo cacheInfo)
             {
                 //キャッシュ情報の削除         
                 lock (_cacheInfoLock)
                 {
-                    count = _dbc.Delete(filePath);
+                    count = _dbc.Delete(cacheInfo);
                 }
             }
             else
             {
-                dynamic obj = request.Body;
-                if (obj is string cachePath)
+                if (request.Body is string cachePath)
                 {
                     //キャッシュ情報の削除
                     lock (_cacheInfoLock)
@@ -805,7 +801,7 @@ namespace Common.Services
         public Task<TResponse> GetOldCacheInfos(TRequest request) => Task.Run(() =>
         {
             //指定日数の算出
-            long updatedAt = DateTime.Now.Ticks - (request.Body.Days * 24L * 60L * 60L * 10000000L);
+            long updatedAt = DateTime.Now.Ticks - (request.Body.Days * TimeSpan.TicksPerDay);
 
             // Held while reading so the result does not interleave with the insert, update or
             // delete done under the same lock in SetCacheInfo and DeleteCacheInfo.

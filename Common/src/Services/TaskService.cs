@@ -27,10 +27,10 @@ namespace Common.Services
                 {
                     // A missing id yields null and falls through to success, so cancelling an
                     // unknown or finished job reports OK.
-                    var t = pool.GetWork(request.Body.ThreadId);
-                    if (t != null)
+                    var work = pool.GetWork(request.Body.ThreadId);
+                    if (work != null)
                     {
-                        CancellationTokenSource cancel = t.Context.CTSource;
+                        CancellationTokenSource cancel = work.Context.CTSource;
                         // Cancel only signals the token; the job ends when its own code observes
                         // it.
                         cancel.Cancel();

@@ -1,6 +1,7 @@
 using Application.Core;
 using Application.Interfaces;
 using System;
+using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
 using Common.Helpers;
@@ -21,15 +22,15 @@ namespace Common.Services
         {
             LoggerHelper.Info("*");
             // Parameterized
-            var qs = new System.Collections.Generic.Dictionary<string, string>();
+            var qs = new Dictionary<string, string>();
             // Body is treated as a dynamic dictionary, so only keys that are present are
             // forwarded; a missing key leaves the query parameter out.
-            if (((System.Collections.Generic.IDictionary<string, Object>)request.Body).ContainsKey("Type")) qs.Add("type", request.Body.Type);
+            if (((IDictionary<string, Object>)request.Body).ContainsKey("Type")) qs.Add("type", request.Body.Type);
             // Offset is only sent together with Results, so a request that has an offset but no
             // page size gets no paging at all.
-            if (((System.Collections.Generic.IDictionary<string, Object>)request.Body).ContainsKey("Results")) {
+            if (((IDictionary<string, Object>)request.Body).ContainsKey("Results")) {
                 qs.Add("results", request.Body.Results);
-                if (((System.Collections.Generic.IDictionary<string, Object>)request.Body).ContainsKey("Offset")) qs.Add("offset", request.Body.Offset);
+                if (((IDictionary<string, Object>)request.Body).ContainsKey("Offset")) qs.Add("offset", request.Body.Offset);
             }
 
             TResponse response = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.ticket.getList, qs);
@@ -41,7 +42,7 @@ namespace Common.Services
         {
             LoggerHelper.Info("*");
             // Parameterized
-            var qs = new System.Collections.Generic.Dictionary<string, string>();
+            var qs = new Dictionary<string, string>();
             qs.Add("path", request.Body.Href);
 
             TResponse response = await ApiHelper.CallStringApi(XSetting.Api.diskapi.actions.ticket.detail, qs);
@@ -53,7 +54,7 @@ namespace Common.Services
             LoggerHelper.Info("*");
 
             // Parameterized
-            var qs = new System.Collections.Generic.Dictionary<string, string>();
+            var qs = new Dictionary<string, string>();
 
             qs.Add("filePath", request.Body.FilePath);
             qs.Add("fileFolderFlag", request.Body.FileFolderFlag.ToString());
@@ -64,7 +65,7 @@ namespace Common.Services
 
             // The key check comes first because reading a missing member on the dynamic body would
             // throw.
-            if (((System.Collections.Generic.IDictionary<string, dynamic>)request.Body).ContainsKey("AccessPassword") && !String.IsNullOrEmpty(request.Body.AccessPassword)) qs.Add("accessPassword", request.Body.AccessPassword);
+            if (((IDictionary<string, dynamic>)request.Body).ContainsKey("AccessPassword") && !String.IsNullOrEmpty(request.Body.AccessPassword)) qs.Add("accessPassword", request.Body.AccessPassword);
             // A flag of 1 sends accessCountLimit, and any other value sends shareKind; the two are
             // never sent together.
             if (request.Body.FileFolderFlag == 1)
@@ -105,7 +106,7 @@ namespace Common.Services
         {
             LoggerHelper.Info("*");
             // Parameterized
-            var qs = new System.Collections.Generic.Dictionary<string, string>();
+            var qs = new Dictionary<string, string>();
 
             qs.Add("accessCode", request.Body.AccessCode);
 

@@ -33,27 +33,27 @@ namespace Common.Tasks
             string local = _payload.Body.Local;
 
             // Log the cancellation together with the task payload
-            var ctrl = _cancellationTokenSource.Token.Register(() => LoggerHelper.Info(string.Format("Task has been cancelled: Payload=[ {0} ]", _payload)));
+            var registration = _cancellationTokenSource.Token.Register(() => LoggerHelper.Info(string.Format("Task has been cancelled: Payload=[ {0} ]", _payload)));
 
             try
             { 
                 // Blocking on .Result keeps this pool thread busy until every retry has finished.
                 // It also means a failure surfaces here wrapped in an AggregateException.
-                var status = Helpers.DownloadHelper.DownloadFileRetry(source, size, timeStamp, local, NotifyProgress, 3).Result;
+                var response = DownloadHelper.DownloadFileRetry(source, size, timeStamp, local, NotifyProgress, 3).Result;
                 // Body is treated as a dictionary so a missing member can be checked for first.
                 // Reading an absent member through dynamic would throw.
                 if (((IDictionary<string, object>)_payload.Body).ContainsKey("OnCompleted"))
                 {
                     var callback = _payload.Body.OnCompleted;
                     if (callback != null)
-                        callback.Invoke(status.Code);
+                        callback.Invoke(response.Code);
                 }
             }
             finally
             {
                 // Disposing the registration stops a late cancellation from logging after the task
                 // has ended, whether it succeeded or failed.
-                ctrl.Dispose();
+                registration.Dispose();
             }
         }
 

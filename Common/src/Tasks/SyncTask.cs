@@ -127,7 +127,7 @@ namespace Common.Tasks
                                 // A local item matches a remote one only when both name and kind
                                 // (file or directory) agree; matched entries are removed from the
                                 // remote list so each remote item pairs at most once.
-                                dynamic remoteInfo = remoteList.Find(obj => 0 == info.Name.CompareTo(obj.Name) && obj.IsDirectory == isDirectory);
+                                dynamic remoteInfo = remoteList.Find(remote => 0 == info.Name.CompareTo(remote.Name) && remote.IsDirectory == isDirectory);
                                 if (remoteInfo != null)
                                 {
                                     remoteList.Remove(remoteInfo);

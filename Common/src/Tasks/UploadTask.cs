@@ -27,8 +27,8 @@ namespace Common.Tasks {
       string localPath = _payload.Body.Local;
       string url = _payload.Body.Href;
 
-      // Debug Payload
-      string debugFilename = _payload.Body.Alias;
+      // The name to upload under
+      string alias = _payload.Body.Alias;
 
       // Configure cancellation
       CancellationTokenRegistration ctRegister = _cancellationTokenSource.Token.Register(() => {
@@ -37,12 +37,12 @@ namespace Common.Tasks {
 
       try {
         // Three is the retry count passed to the uploader.
-        TResponse callbackResult = UploadHelper.UploadFileRetry(localPath, url, debugFilename, NotifyProgress, 3);
+        TResponse callbackResult = UploadHelper.UploadFileRetry(localPath, url, alias, NotifyProgress, 3);
         // The casts need Body to be a dictionary-backed dynamic object, so callbacks may be
         // absent; a key present with a null value is skipped as well.
         if(((IDictionary<string, object>)_payload.Body).ContainsKey("OnCompleted")) {
           dynamic onCompleted = _payload.Body.OnCompleted;
-          if((((object)onCompleted)) != null) {
+          if(onCompleted != null) {
             onCompleted.Invoke(callbackResult.Code);
           }
         }
@@ -56,7 +56,7 @@ namespace Common.Tasks {
     private bool NotifyProgress(long total, long current) {
       if(((IDictionary<string, object>)_payload.Body).ContainsKey("UpdateProgress")) {
         dynamic progress = _payload.Body.UpdateProgress;
-        if((((object)progress)) != null) {
+        if(progress != null) {
           progress.Invoke(total, current);
         }
       }
