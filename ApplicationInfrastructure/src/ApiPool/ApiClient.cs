@@ -11,14 +11,14 @@ namespace Application.Infrastructure.ApiPool
         private const int retryCount = 3;
         private const int time2Wait = 3000;
 
-        public System.EventHandler OnDispose;
+        public EventHandler OnDispose;
 
         public ApiClient() : base()
         {
 
         }
 
-        public ApiClient(System.Net.Http.HttpMessageHandler messageHandler)
+        public ApiClient(HttpMessageHandler messageHandler)
             : base(messageHandler)
         { }
 
@@ -30,7 +30,7 @@ namespace Application.Infrastructure.ApiPool
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            OnDispose?.Invoke(this, new System.EventArgs());
+            OnDispose?.Invoke(this, new EventArgs());
         }
 
         /// <summary>

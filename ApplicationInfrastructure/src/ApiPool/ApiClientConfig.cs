@@ -10,7 +10,7 @@ namespace Application.Infrastructure.ApiPool
         /// Handler to pass to the ApiClient(HttpMessageHandler) constructor.
         /// </summary>
         public HttpMessageHandler MessageHandler { get; set; }
-        public AuthMehtod AuthMethod { get; set; }
+        public AuthMethod AuthMethod { get; set; }
         public string Name { get; set; }
         /// <summary>
         /// Name and Password are credentials; Token is the alternative depending on AuthMethod.

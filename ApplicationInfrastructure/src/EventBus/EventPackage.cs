@@ -15,12 +15,12 @@ namespace Application.Infrastructure.EventBus {
             StringBuilder sb = new StringBuilder();
             // Only an ExpandoObject payload is split into TaskName and Body lines; anything else
             // is printed whole.
-            if (typeof(ExpandoObject).IsInstanceOfType(Payload)) {
+            if (Payload is ExpandoObject) {
                 if (((IDictionary<string, object>)Payload).ContainsKey("TaskName")) {
-                    sb.AppendLine(System.String.Format("TaskName: {0}", Payload.TaskName));
+                    sb.AppendLine(string.Format("TaskName: {0}", Payload.TaskName));
                 }
                 if (((IDictionary<string, object>)Payload).ContainsKey("Body")) {
-                    if (typeof(ExpandoObject).IsInstanceOfType(Payload.Body)) {
+                    if (Payload.Body is ExpandoObject) {
                         foreach (KeyValuePair<string, object> item in Payload.Body) {
                             var value = item.Value;
                             // Any Body key ending in "Password" is masked, so the text can be
@@ -28,16 +28,16 @@ namespace Application.Infrastructure.EventBus {
                             if (item.Key.EndsWith("Password"))
                                 value = "********";
 
-                            sb.AppendLine(System.String.Format("Body.{0}: {1}", item.Key, value));
+                            sb.AppendLine(string.Format("Body.{0}: {1}", item.Key, value));
                         }
                     } else {
                         // A Body that is not an ExpandoObject is printed as one value and is not
                         // masked.
-                        sb.AppendLine(System.String.Format("Body: {0}", Payload.Body));
+                        sb.AppendLine(string.Format("Body: {0}", Payload.Body));
                     }
                 }
             } else {
-                sb.AppendLine(System.String.Format("Payload: {0}", Payload));
+                sb.AppendLine(string.Format("Payload: {0}", Payload));
             }
             return sb.ToString();
         }

@@ -1,6 +1,6 @@
 namespace Application.Infrastructure.ApiPool
 {
-    public enum AuthMehtod
+    public enum AuthMethod
     {
         None,
         Basic,
