@@ -68,7 +68,7 @@ namespace Common.Services
             if (((IDictionary<string, dynamic>)request.Body).ContainsKey("AccessPassword") && !String.IsNullOrEmpty(request.Body.AccessPassword)) qs.Add("accessPassword", request.Body.AccessPassword);
             // A flag of 1 sends accessCountLimit, and any other value sends shareKind; the two are
             // never sent together.
-            if (request.Body.FileFolderFlag == 1)
+            if (request.Body.FileFolderFlag == (int)NodeType.FILE)
             {
                 if (!String.IsNullOrEmpty(request.Body.AccessCountLimit)) qs.Add("accessCountLimit", request.Body.AccessCountLimit);
             }
