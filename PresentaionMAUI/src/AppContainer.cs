@@ -40,9 +40,9 @@ public static class AppContainer
         _container = cb.Build();
     }
 
-    public static object Resolve(Type name)
+    public static object Resolve(Type type)
     {
-        return _container.Resolve(name);
+        return _container.Resolve(type);
     }
 
     public static T Resolve<T>()

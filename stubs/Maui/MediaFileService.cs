@@ -1,5 +1,6 @@
 // The net10.0 counterpart of Services/MediaFileService.cs (which writes to Android's media
 // store): saves a captured photo or video into the user's Pictures or Videos folder here.
+using Presentaion.MAUI.Helpers;
 using Presentaion.MAUI.Services.Interfaces;
 
 namespace Presentaion.MAUI.Services
@@ -11,7 +12,7 @@ namespace Presentaion.MAUI.Services
             FileInfo info = new(file.FullPath);
             if (!info.Exists) { return null; }
 
-            string fileName = $"{(isImage ? "IMG_" : "VID_")}{info.LastWriteTime.ToString("yyyyMMdd_HHmmss")}{info.Extension}";
+            string fileName = $"{(isImage ? MConstantHelper.PREFIX_IMG : MConstantHelper.PREFIX_VID)}{info.LastWriteTime.ToString(MConstantHelper.DATE_PATTERN_FILENAME)}{info.Extension}";
             string gallery = Environment.GetFolderPath(isImage ? Environment.SpecialFolder.MyPictures : Environment.SpecialFolder.MyVideos, Environment.SpecialFolderOption.Create);
             if (string.IsNullOrEmpty(gallery)) { gallery = Path.Combine(Common.XSetting.DataPath, "Gallery"); }
             Directory.CreateDirectory(gallery);

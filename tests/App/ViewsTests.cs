@@ -13,7 +13,7 @@ namespace Tests.App
         public void EveryViewIsBuiltWithItsViewModelWired()
         {
             Screen.Launch();
-            var pairs = (Dictionary<Type, Type>)typeof(NavigationService).GetField("_mvs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new NavigationService());
+            var pairs = (Dictionary<Type, Type>)typeof(NavigationService).GetField("_viewTypes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(new NavigationService());
             Assert.Equal(14, pairs.Count);
             foreach (var (viewModel, view) in pairs)
             {

@@ -21,10 +21,10 @@ namespace Presentaion.MAUI.Helpers
             {
                 // FileMode.Create overwrites any existing file with the same alias.
                 var localPath = Path.Combine(localDir, alias);
-                using (var streamImage = await file.OpenReadAsync())
+                using (var stream = await file.OpenReadAsync())
                 using (var localFileStream = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite))
                 {
-                    streamImage.CopyTo(localFileStream);
+                    stream.CopyTo(localFileStream);
                 }
                 // The copy takes the source file's last write time, not the time of the copy.
                 File.SetLastWriteTime(localPath, File.GetLastWriteTime(file.FullPath));

@@ -56,13 +56,13 @@ namespace Presentaion.MAUI.Helpers
             request.Body.AccountName = XSetting.Config.CurrentAccount;
             request.Body.Key = SettingKey.COM_NOTFY;
             request.Body.Value = StringHelper.Bool2NumString(isEnable);
-            var setting = await Application.ServiceProvider.Instance.Get<ISetSettingCommand>().Execute(request);
-            // The cached value changes only on a 200 response, and a failed save returns false.
-            if (200 == (int)setting.Code)
+            var response = await Application.ServiceProvider.Instance.Get<ISetSettingCommand>().Execute(request);
+            // The cached value changes only on an OK response, and a failed save returns false.
+            if (Status.OK == response.Code)
             {
                 XSetting.Cst[SettingKey.COM_NOTFY] = StringHelper.Bool2NumString(isEnable);
             }
-            return 200 == (int)setting.Code;
+            return Status.OK == response.Code;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Presentaion.MAUI.Helpers
             // the next time this runs.
             request.Body.Dt = await CrossFirebaseCloudMessaging.Current.GetTokenAsync();
             var response = await Application.ServiceProvider.Instance.Get<IToggleNotifyCommand>().Execute(request);
-            return 200 == (int)response.Code;
+            return Status.OK == response.Code;
         }
 
         public static CrossFirebaseSettings CreateCrossFirebaseSettings()

@@ -39,8 +39,8 @@ public class ProgressItem
     /// </summary>
     public bool Close()
     {
-        // With no OnClose handler attached this returns false, the default of bool.
-        return OnClose?.Invoke() ?? default(bool);
+        // With no OnClose handler attached this returns false.
+        return OnClose?.Invoke() ?? false;
     }
 
     /// <summary>

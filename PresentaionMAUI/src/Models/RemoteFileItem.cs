@@ -170,7 +170,7 @@ public class RemoteFileItem : BindableObject
                     _cachePath = cachePath;
                 }
 
-                // Any status except Abandon triggers a refresh download; Downloading is set first
+                // Any status except CACHE triggers a refresh download; Downloading is set first
                 // to stop repeated reads from starting more.
                 if (CacheStatus.CACHE != cacheStatus)
                 {

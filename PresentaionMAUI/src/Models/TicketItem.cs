@@ -241,12 +241,12 @@ public class TicketItem : BindableObject
         {
             // Flag 2 marks a folder and sends the share mode as its numeric value; flag 1 marks a
             // file, which sends a count limit instead.
-            request.Body.FileFolderFlag = 2;
+            request.Body.FileFolderFlag = (int)NodeType.FOLDER;
             request.Body.ShareKind = ((int)ShareKind).ToString();
         }
         else
         {
-            request.Body.FileFolderFlag = 1;
+            request.Body.FileFolderFlag = (int)NodeType.FILE;
             request.Body.AccessCountLimit = AccessCountLimit;
         }
 

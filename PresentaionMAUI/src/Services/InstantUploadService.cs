@@ -174,19 +174,19 @@ public class InstantUploadWorkerService : Service
                 else { remoteMovies = remotes; }
             }
 
-            // doItem is true when a remote file has the same name, and the upload is then skipped.
-            bool doItem = false;
+            // exists is true when a remote file has the same name, and the upload is then skipped.
+            bool exists = false;
             foreach (RemoteFile remote in remotes)
             {
                 if (remote.Name.Equals(item.FileName))
                 {
-                    doItem = true;
+                    exists = true;
                     break;
                 }
             }
             if (_cts.Token.IsCancellationRequested) { return false; }
 
-            if (!doItem)
+            if (!exists)
             {
                 Status result = await UploadFile(item);
                 if (Status.OK != result)
@@ -242,22 +242,22 @@ public class InstantUploadWorkerService : Service
                 if(null != cursor)
                 {
                     DatabaseUtils.DumpCursor(cursor);
-                    int _id = cursor.GetColumnIndex(PROJECTION[0]);
-                    int _displayName = cursor.GetColumnIndex(PROJECTION[1]);
-                    int _size = cursor.GetColumnIndex(PROJECTION[2]);
-                    int _mimeType = cursor.GetColumnIndex(PROJECTION[3]);
-                    int _dateTaken = cursor.GetColumnIndex(PROJECTION[4]);
+                    int idColumn = cursor.GetColumnIndex(PROJECTION[0]);
+                    int displayNameColumn = cursor.GetColumnIndex(PROJECTION[1]);
+                    int sizeColumn = cursor.GetColumnIndex(PROJECTION[2]);
+                    int mimeTypeColumn = cursor.GetColumnIndex(PROJECTION[3]);
+                    int dateTakenColumn = cursor.GetColumnIndex(PROJECTION[4]);
                     while (cursor.MoveToNext())
                     {
-                        bool isImage = MimeTypeHelper.MimeTypeIsImage(cursor.GetString(_mimeType));
-                        DateTime dtTaken = DateTimeOffset.FromUnixTimeMilliseconds(cursor.GetLong(_dateTaken)).LocalDateTime;
-                        long longId = cursor.GetLong(_id);
+                        bool isImage = MimeTypeHelper.MimeTypeIsImage(cursor.GetString(mimeTypeColumn));
+                        DateTime dtTaken = DateTimeOffset.FromUnixTimeMilliseconds(cursor.GetLong(dateTakenColumn)).LocalDateTime;
+                        long longId = cursor.GetLong(idColumn);
                         InstantUploadItem item = new()
                         {
                             Uri = ContentUris.WithAppendedId(cUri, longId),
                             TakenTicks = dtTaken.Ticks,
-                            FileName = $"{(isImage ? "IMG_" : "VID_")}{dtTaken.ToString("yyyyMMdd_HHmmss")}{StringHelper.GetExtension(cursor.GetString(_displayName))}",
-                            Size = cursor.GetLong(_size),
+                            FileName = $"{(isImage ? MConstantHelper.PREFIX_IMG : MConstantHelper.PREFIX_VID)}{dtTaken.ToString(MConstantHelper.DATE_PATTERN_FILENAME)}{StringHelper.GetExtension(cursor.GetString(displayNameColumn))}",
+                            Size = cursor.GetLong(sizeColumn),
                             Target = isImage ? DiskFolder.PHOTOS : DiskFolder.MOVIES,
                         };
                         item.Thumbnail = ContentResolver.LoadThumbnail(item.Uri, THUMBNAIL_SIZE, null);

@@ -1,3 +1,4 @@
+using Presentaion.MAUI.Helpers;
 using Presentaion.MAUI.Services.Interfaces;
 
 namespace Presentaion.MAUI.Services
@@ -9,13 +10,13 @@ namespace Presentaion.MAUI.Services
         /// </summary>
         public string SaveToGallery(FileBase file, bool isImage)
         {
-            Android.Net.Uri sources;
+            Android.Net.Uri target;
             FileInfo info = new(file.FullPath);
             if (!info.Exists) { return null; }
 
             // Same IMG_/VID_ and timestamp pattern as instant upload, taken from the file's last
             // write time.
-            string fileName = $"{(isImage ? "IMG_" : "VID_")}{info.LastWriteTime.ToString("yyyyMMdd_HHmmss")}{info.Extension}";
+            string fileName = $"{(isImage ? MConstantHelper.PREFIX_IMG : MConstantHelper.PREFIX_VID)}{info.LastWriteTime.ToString(MConstantHelper.DATE_PATTERN_FILENAME)}{info.Extension}";
 
             Android.Content.ContentValues cv = new();
             cv.Put(Android.Provider.MediaStore.MediaColumns.MimeType, file.ContentType);
@@ -24,12 +25,12 @@ namespace Presentaion.MAUI.Services
             Android.Content.ContentResolver cr = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.ContentResolver;
             if (isImage)
             {
-                sources = cr.Insert(Android.Provider.MediaStore.Images.Media.ExternalContentUri, cv);
+                target = cr.Insert(Android.Provider.MediaStore.Images.Media.ExternalContentUri, cv);
             }
-            else { sources = cr.Insert(Android.Provider.MediaStore.Video.Media.ExternalContentUri, cv); }
+            else { target = cr.Insert(Android.Provider.MediaStore.Video.Media.ExternalContentUri, cv); }
 
             using (Stream input = info.OpenRead())
-            using (Stream output = cr.OpenOutputStream(sources))
+            using (Stream output = cr.OpenOutputStream(target))
             {
                 input.CopyTo(output);
             }

@@ -12,13 +12,13 @@ namespace Presentaion.MAUI.Services;
 /// </summary>
 public class NavigationService : INavigationService
 {
-    private readonly Dictionary<Type, Type> _mvs; // ViewModel-View pairs.
+    private readonly Dictionary<Type, Type> _viewTypes; // ViewModel-View pairs.
 
     public NavigationService()
     {
         // Every view model that is navigated to needs an entry here; a missing key makes the
         // lookups below throw KeyNotFoundException.
-        _mvs = new()
+        _viewTypes = new()
         {
             { typeof(ViewModels.LoginViewModel),        typeof(LoginView) },
             { typeof(ViewModels.MainViewModel),         typeof(MainView) },
@@ -64,12 +64,12 @@ public class NavigationService : INavigationService
     public async Task PopupNavigateToAsync<TViewModel>(object parameter = null) where TViewModel : ViewModels.BaseViewModel
     {
         Type vmType = typeof(TViewModel);
-        if (null == _mvs[vmType])
+        if (null == _viewTypes[vmType])
         {
             throw new Exception($"No page for view model:{vmType}");
         }
 
-        Popup page = Activator.CreateInstance(_mvs[vmType]) as Popup;
+        Popup page = Activator.CreateInstance(_viewTypes[vmType]) as Popup;
         await (page.BindingContext as ViewModels.BaseViewModel).InitializeAsync(parameter);
 
         await Microsoft.Maui.Controls.Application.Current.MainPage.ShowPopupAsync(page);
@@ -77,14 +77,14 @@ public class NavigationService : INavigationService
 
     protected async Task Navigate(Type vmType, object parameter)
     {
-        if (null == _mvs[vmType])
+        if (null == _viewTypes[vmType])
         {
             throw new Exception($"No page for view model:{vmType}");
         }
 
         // Views are built with their parameterless constructor and are expected to set their own
         // BindingContext to a BaseViewModel.
-        Page page = Activator.CreateInstance(_mvs[vmType]) as Page;
+        Page page = Activator.CreateInstance(_viewTypes[vmType]) as Page;
         await (page.BindingContext as ViewModels.BaseViewModel).InitializeAsync(parameter);
 
         // Main and login views replace the whole root. A privacy policy view with a parameter

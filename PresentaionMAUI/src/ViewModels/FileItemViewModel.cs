@@ -110,12 +110,12 @@ public class FileItemViewModel : BaseViewModel
     }
     public ICommand NextCommand => new Command(() =>
     {
-        int num = _fileList.Count();
-        int num2 = _position + 1;
-        _position = num2;
+        int count = _fileList.Count();
+        int next = _position + 1;
+        _position = next;
         // Stepping past the last item wraps to the first: with 3 files at position 2, the next
         // position is 3, which equals the count, so it becomes 0.
-        Position = ((num == num2) ? 0 : _position);
+        Position = ((count == next) ? 0 : _position);
     });
     public ICommand PreviousCommand => new Command(delegate ()
     {
@@ -144,27 +144,27 @@ public class FileItemViewModel : BaseViewModel
         {
             return;
         }
-        ProgressItem item2 = new()
+        ProgressItem progress = new()
         {
             Title = string.Format(Strings["mobile.progress.download"], item.Name),
             CancelText = Strings["common.text.cancel"]
         };
-        AppContainer.Resolve<INavigationService>().PopupNavigateToAsync<ProgressViewModel>(item2);
-        Common.Models.TResponse input = await item.Download(delegate (float prog)
+        AppContainer.Resolve<INavigationService>().PopupNavigateToAsync<ProgressViewModel>(progress);
+        Common.Models.TResponse response = await item.Download(delegate (float prog)
         {
-            item2.UpdateProgress(prog);
+            progress.UpdateProgress(prog);
             // The callback's return value is the popup's Finished flag, which is how pressing
             // Cancel reaches the download.
-            return item2.Finished;
+            return progress.Finished;
         });
         // The popup is closed before the result is handled, whatever the outcome.
-        item2.Close();
-        switch (input.Code)
+        progress.Close();
+        switch (response.Code)
         {
             case Common.Helpers.Status.OK:
-                OpenFile(input.Body.Cache);
+                OpenFile(response.Body.Cache);
                 break;
-            // Accepted is the outcome of a cancelled download, so only a short notice is shown.
+            // Cancel is the outcome of a cancelled download, so only a short notice is shown.
             case Common.Helpers.Status.Cancel:
                 DialogHelper.ShowToast(Strings["common.information.cancel"]);
                 break;

@@ -20,7 +20,7 @@ public class FileViewModel : BaseViewModel
     private RemoteFile? _currentDirectory;
     private bool _refreshOnAppearing;
     private bool _itemOpening;
-    public string? Title => _currentDirectory is null ? null : _currentDirectory.IsRoot ? ((dynamic)XSetting.All[SettingKey.APP]).Brand.Name : _currentDirectory.Name;
+    public string? Title => _currentDirectory is null ? null : _currentDirectory.IsRoot ? XSetting.All[SettingKey.APP].Brand.Name : _currentDirectory.Name;
     private ObservableCollection<RemoteFileItem>? _fileList;
     public ObservableCollection<RemoteFileItem>? FileList
     {
@@ -65,10 +65,10 @@ public class FileViewModel : BaseViewModel
             // The initial directory can't be deleted, so the delete entry is left out for it.
             if (!item.IsInitDir)
             {
-                cfg.Add(Strings["common.opetype.006"], async () => await DeleteAction(item), "filled_delete");
+                cfg.Add(Strings["common.opetype.006"], async () => await DeleteAction(item), MConstantHelper.ICON_DELETE);
             }
-            cfg.Add(Strings["common.text.list.ticket"], async () => await TicketListAction(item), "filled_list");
-            cfg.Add(Strings["common.text.new.ticket"], async () => await NewTicketAction(item), "filled_share");
+            cfg.Add(Strings["common.text.list.ticket"], async () => await TicketListAction(item), MConstantHelper.ICON_LIST);
+            cfg.Add(Strings["common.text.new.ticket"], async () => await NewTicketAction(item), MConstantHelper.ICON_SHARE);
         });
     });
     public ICommand AddCommand => new Command(() =>
@@ -78,12 +78,12 @@ public class FileViewModel : BaseViewModel
         _currentActionSheet?.Dispose();
         _currentActionSheet = DialogHelper.ShowActionSheet((cfg) =>
         {
-            cfg.Add(Strings["mobile.text.newfolder"], MkdirAction, "outline_folder");
-            cfg.Add(Strings["mobile.text.file.picker"], PickerAction, "filled_perm_device_information");
+            cfg.Add(Strings["mobile.text.newfolder"], MkdirAction, MConstantHelper.ICON_FOLDER);
+            cfg.Add(Strings["mobile.text.file.picker"], PickerAction, MConstantHelper.ICON_PICKER);
             if (MediaPicker.Default.IsCaptureSupported)
             {
-                cfg.Add(Strings["mobile.text.take.photo"], () => CameraAction(true), "outline_photo_camera");
-                cfg.Add(Strings["mobile.text.take.video"], () => CameraAction(false), "outline_videocam");
+                cfg.Add(Strings["mobile.text.take.photo"], () => CameraAction(true), MConstantHelper.ICON_PHOTO);
+                cfg.Add(Strings["mobile.text.take.video"], () => CameraAction(false), MConstantHelper.ICON_VIDEO);
             }
         });
     });
@@ -98,10 +98,10 @@ public class FileViewModel : BaseViewModel
             {
                 string? icon = item switch
                 {
-                    SortType.NAME => "filled_text_fields",
-                    SortType.DATE => "filled_schedule",
-                    SortType.SIZE => "filled_sort",
-                    SortType.TYPE => "filled_insert_drive_file",
+                    SortType.NAME => MConstantHelper.ICON_SORT_NAME,
+                    SortType.DATE => MConstantHelper.ICON_SORT_DATE,
+                    SortType.SIZE => MConstantHelper.ICON_SORT_SIZE,
+                    SortType.TYPE => MConstantHelper.ICON_SORT_TYPE,
                     _ => null,
                 };
                 cfg.Add(string.Format(Strings["mobile.format.sortby"], item.GetDescription()), () => SortAction(item), icon);
@@ -116,7 +116,7 @@ public class FileViewModel : BaseViewModel
         // The popup call is not awaited. The buttons are disabled for a fixed 500 ms to absorb
         // repeated taps.
         AppContainer.Resolve<INavigationService>().PopupNavigateToAsync<AcctViewModel>();
-        await Task.Delay(500);
+        await Task.Delay(MConstantHelper.DOUBLE_TAP_PROHIBITED_INTERVAL);
         IsButtonsEnabled = true;
     });
     public override Task InitializeAsync(object? parameter)
@@ -180,8 +180,8 @@ public class FileViewModel : BaseViewModel
             { return; }
             switch ((await item.Delete()).Code)
             {
-                // BAD_REQUEST from a delete is shown as the offline message and skips the refresh.
-                // NOT_FOUND and FAILURE still refresh, so the list matches the server again.
+                // OffLine from a delete is shown as the offline message and skips the refresh.
+                // NotFound and NG still refresh, so the list matches the server again.
                 case Status.OffLine:
                     DialogHelper.ShowToast(Strings["common.error.offline"]);
                     return;
@@ -217,7 +217,7 @@ public class FileViewModel : BaseViewModel
         MainThread.BeginInvokeOnMainThread(async () =>
         {
             // The default folder name in the prompt is already made unique against the current
-            // names. The entered text is made unique again at line 212, so a name the user types
+            // names. The entered text is made unique again below, so a name the user types
             // can't collide either.
             var result = await DialogHelper.ShowPrompt(Strings["common.text.newfolder"].GenerateAlias(nameList, true), Strings["mobile.text.newfolder"], Strings["mobile.text.foldername"], Strings["common.text.create"]);
             if (result.Ok)
@@ -237,7 +237,7 @@ public class FileViewModel : BaseViewModel
                     else if (Status.NotFound == response.Code)
                     {
                         DialogHelper.ShowToast(string.Format(Strings["common.message.notfound"], _currentDirectory.Name));
-                        // A NOT_FOUND on mkdir means the current folder itself is gone, so the
+                        // A NotFound on mkdir means the current folder itself is gone, so the
                         // page is popped and not refreshed.
                         AppContainer.Resolve<INavigationService>().PopAsync(true);
                         return;
@@ -268,7 +268,7 @@ public class FileViewModel : BaseViewModel
             foreach (FileResult fileResult in fileResultList)
             {
                 // Each picked file gets an alias unique against the listing. Earlier aliases in
-                // the same batch are added at line 259, so two picked files with the same name
+                // the same batch are added to the list, so two picked files with the same name
                 // don't collide.
                 var alias = fileResult.FileName.GenerateAlias(nameList, false);
                 string? file = await FileSystemHelper.CopyFileFromFileBase(fileResult, CacheHelper.Default.CacheDirectory(_currentDirectory.Href), alias);
@@ -377,9 +377,9 @@ public class FileViewModel : BaseViewModel
             SortFileList(items);
         });
         OnPropertyChanged(nameof(Title));
-        // The existing note says a manual refresh skips the delay because the network request
-        // already outlasts a toast's minimum display time. An automatic refresh keeps the busy
-        // indicator for at least one extra second.
+        // A manual refresh skips the delay because the network request already outlasts a
+        // toast's minimum display time. An automatic refresh keeps the busy indicator for at
+        // least one extra second.
         if (!forced)    // 手动刷新不显示（请求网络的时间不会少于Toast的最小显示时间）
         { await Task.Delay(1000); }
         IsBusy = false;
@@ -391,8 +391,8 @@ public class FileViewModel : BaseViewModel
             }
             else
             {
-                // Any failure other than UNAUTHORIZED pops this page. The not-found toast is added
-                // only for NOT_FOUND.
+                // Any failure other than Unauthorized pops this page. The not-found toast is added
+                // only for NotFound.
                 AppContainer.Resolve<INavigationService>().PopAsync(true);
                 if (Status.NotFound == response.Code)
                 {
@@ -488,7 +488,7 @@ public class FileViewModel : BaseViewModel
                 if (notify)
                 { LocalNotificationHelper.Notify(string.Format(Strings["mobile.format.upload.success"], alias)); }
                 return true;
-            // ACCEPTED is the result of a cancelled upload here, so it is reported as a cancel
+            // Cancel is the result of a cancelled upload here, so it is reported as a cancel
             // rather than a failure.
             case Status.Cancel:
                 DialogHelper.ShowToast(Strings["common.information.cancel"]);
@@ -503,7 +503,7 @@ public class FileViewModel : BaseViewModel
             case Status.OffLine:
             case Status.NG:
                 var builder = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.opetype.001"]));
-                if (Microsoft.Maui.Networking.NetworkAccess.Internet != Microsoft.Maui.Networking.Connectivity.NetworkAccess)
+                if (NetworkAccess.Internet != Connectivity.NetworkAccess)
                 {
                     builder.Append(Strings["common.error.offline"]);
                 }

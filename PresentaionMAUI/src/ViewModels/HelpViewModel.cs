@@ -34,12 +34,12 @@ namespace Presentaion.MAUI.ViewModels
                 {
                     new Item()
                     {
-                        Key = "INFO",
+                        Key = MConstantHelper.HELPV_MNITEM_I,
                         Description = Strings["mobile.text.appinfo"]
                     },
                     new Item()
                     {
-                        Key = "POLICY",
+                        Key = MConstantHelper.HELPV_MNITEM_P,
                         Description = Strings["mobile.text.policy"]
                     }
                 };
@@ -66,7 +66,7 @@ namespace Presentaion.MAUI.ViewModels
                     items.Add(new Item()
                     {
                         Key = url,
-                        Code = "\ue89d",
+                        Code = MaterialHelper.Open_In_Browser,
                         Description = title
                     });
                 });
@@ -89,10 +89,10 @@ namespace Presentaion.MAUI.ViewModels
             {
                 switch (item.Key)
                 {
-                    case "INFO":
+                    case MConstantHelper.HELPV_MNITEM_I:
                         await AppContainer.Resolve<INavigationService>().NavigateToAsync<AppInfoViewModel>();
                         break;
-                    case "POLICY":
+                    case MConstantHelper.HELPV_MNITEM_P:
                         // The privacy policy page is not opened while offline; buttons are still
                         // re-enabled below.
                         if (CheckOffline()) break;
@@ -112,7 +112,7 @@ namespace Presentaion.MAUI.ViewModels
 
             // Buttons stay disabled for half a second after navigation or browser launch returns,
             // absorbing late repeat taps.
-            await Task.Delay(500);
+            await Task.Delay(MConstantHelper.DOUBLE_TAP_PROHIBITED_INTERVAL);
 
             IsButtonsEnabled = true;
         }

@@ -55,9 +55,9 @@ namespace Presentaion.MAUI.ViewModels
             _currentActionSheet?.Dispose();
             _currentActionSheet = DialogHelper.ShowActionSheet(cfg =>
             {
-                cfg.Add(Strings["common.text.delete.ticket"], async () => await DeleteTicketAction(item), "filled_delete");
-                cfg.Add(Strings["common.text.change.ticket"], async () => await EditTicketAction(item), "filled_edit");
-                cfg.Add(Strings["common.text.copy.url"], async () => await CopyUrlAction(item), "filled_content_copy");
+                cfg.Add(Strings["common.text.delete.ticket"], async () => await DeleteTicketAction(item), MConstantHelper.ICON_DELETE);
+                cfg.Add(Strings["common.text.change.ticket"], async () => await EditTicketAction(item), MConstantHelper.ICON_EDIT);
+                cfg.Add(Strings["common.text.copy.url"], async () => await CopyUrlAction(item), MConstantHelper.ICON_COPY);
             });
         });
 
@@ -109,7 +109,7 @@ namespace Presentaion.MAUI.ViewModels
                     else
                     {
                         // The failure line comes first; the offline reason is added on the next
-                        // line only for OfflineError.
+                        // line only for OffLine.
                         var text = new StringBuilder().AppendLine(Strings["mobile.ticket.message.delete.failure"]);
                         if (Status.OffLine == ret.Code)
                             text.Append(Strings["common.error.offline"]);
@@ -143,7 +143,7 @@ namespace Presentaion.MAUI.ViewModels
             await AppContainer.Resolve<INavigationService>().NavigateToAsync<TicketEditViewModel>(_remoteFileItem);
             // Keeps the button disabled for 500 ms after navigation so a late second tap is
             // ignored.
-            await Task.Delay(500);
+            await Task.Delay(MConstantHelper.DOUBLE_TAP_PROHIBITED_INTERVAL);
             IsButtonsEnabled = true;
         }
 

@@ -53,9 +53,9 @@ namespace Presentaion.MAUI.ViewModels
             _currentActionSheet?.Dispose();
             _currentActionSheet = DialogHelper.ShowActionSheet(cfg =>
             {
-                cfg.Add(Strings["common.text.delete.ticket"], async () => await DeleteTicketAction(item), "filled_delete");
-                cfg.Add(Strings["common.text.change.ticket"], async () => await EditTicketAction(item), "filled_edit");
-                cfg.Add(Strings["common.text.copy.url"], async () => await CopyUrlAction(item), "filled_content_copy");
+                cfg.Add(Strings["common.text.delete.ticket"], async () => await DeleteTicketAction(item), MConstantHelper.ICON_DELETE);
+                cfg.Add(Strings["common.text.change.ticket"], async () => await EditTicketAction(item), MConstantHelper.ICON_EDIT);
+                cfg.Add(Strings["common.text.copy.url"], async () => await CopyUrlAction(item), MConstantHelper.ICON_COPY);
             });
         });
 

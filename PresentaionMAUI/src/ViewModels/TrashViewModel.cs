@@ -63,8 +63,8 @@ namespace Presentaion.MAUI.ViewModels
                 {
                     string? icon = item switch
                     {
-                        TrashSortType.NAME => "filled_text_fields",
-                        TrashSortType.DATE => "filled_schedule",
+                        TrashSortType.NAME => MConstantHelper.ICON_SORT_NAME,
+                        TrashSortType.DATE => MConstantHelper.ICON_SORT_DATE,
                         _ => null
                     };
                     // The item is captured per loop step, so each entry sorts by its own type.
@@ -136,10 +136,10 @@ namespace Presentaion.MAUI.ViewModels
             if (CheckOffline(string.Format(Strings["common.format.failure"], Strings["common.opetype.302"])))
                 return;
 
-            var retDelFile = await item.Restore();
-            if (Status.OK != retDelFile.Code)
+            var retRestore = await item.Restore();
+            if (Status.OK != retRestore.Code)
             {
-                if (Status.Unauthorized == retDelFile.Code)
+                if (Status.Unauthorized == retRestore.Code)
                 {
                     await UnauthorizedAction();
                     return;
@@ -147,7 +147,7 @@ namespace Presentaion.MAUI.ViewModels
                 else
                 {
                     var text = new StringBuilder().AppendLine(string.Format(Strings["common.format.failure"], Strings["common.opetype.302"]));
-                    if (Status.OffLine == retDelFile.Code)
+                    if (Status.OffLine == retRestore.Code)
                         text.Append(Strings["common.error.offline"]);
                     DialogHelper.ShowToast(text.ToString());
                 }

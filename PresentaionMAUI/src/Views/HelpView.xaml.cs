@@ -1,6 +1,6 @@
 namespace Presentaion.MAUI.Views
 {
-    public partial class HelpView : global::Microsoft.Maui.Controls.ContentPage
+    public partial class HelpView : ContentPage
     {
         public HelpView()
         {
